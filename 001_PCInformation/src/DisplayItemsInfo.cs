@@ -161,7 +161,7 @@ namespace PCInformation
             DateTime standByDateTime = new DateTime(System.DateTime.Now.Year, System.DateTime.Now.Month, System.DateTime.Now.Day, int.Parse(timeStass[0]), int.Parse(timeStass[1]), int.Parse(timeStass[2]));
             using (PCAgentIDService r = new PCAgentIDService(Microsoft.Win32.Registry.CurrentUser, HttpClientUtility.GetCurrentUserRegPath()))
             {
-                postMessageUpdated = NuGetJsonConverter.DeserializeJsonstring<PostMessageUpdated>(r.GetValue(PCAgentIDType.AgentMetaData.ToString()).ToString().ToString());
+                postMessageUpdated = NuGetJsonConverter.DeserializeJsonstring<PostMessageUpdated>(r.GetValue(PCAgentIDType.displaylog_updated.ToString()).ToString().ToString());
                 if (null == postMessageUpdated)
                 {
                     postMessageUpdated = new PostMessageUpdated();

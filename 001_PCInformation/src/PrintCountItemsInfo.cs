@@ -117,7 +117,7 @@ namespace PCInformation
             using (PCAgentIDService pcAgtIdt = new PCAgentIDService(Microsoft.Win32.Registry.CurrentUser,
                 HttpClientUtility.GetCurrentUserRegPath()))
             {
-                pstMsgUpdts = NuGetJsonConverter.DeserializeJsonstring<PostMessageUpdated>(pcAgtIdt.GetValue(PCAgentIDType.PRINTER_COUNT_SYNC_TYPE.ToString()).ToString().ToString());
+                pstMsgUpdts = NuGetJsonConverter.DeserializeJsonstring<PostMessageUpdated>(pcAgtIdt.GetValue(PCAgentIDType.printcountlog_updated.ToString()).ToString().ToString());
                 if (null == pstMsgUpdts)
                 {
                     pstMsgUpdts = new PostMessageUpdated();

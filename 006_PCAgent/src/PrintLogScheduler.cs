@@ -90,9 +90,9 @@ namespace PCAgent
             {
                 if (scheduleDate <= DateTime.Now)
                 {
-                    if (printLogService.IsKeyExists(PCAgentIDType.LastPrintLogProcessTime.ToString()))
+                    if (printLogService.IsKeyExists(PCAgentIDType.printcountlogs_read.ToString()))
                     {
-                        var jsonString = printLogService.GetValue(PCAgentIDType.LastPrintLogProcessTime.ToString()).ToString();
+                        var jsonString = printLogService.GetValue(PCAgentIDType.printcountlogs_read.ToString()).ToString();
                         var message = NuGetJsonConverter.DeserializeJsonstring<PostMessageUpdated>(jsonString);
                         // Yesterday is the last full day a run can cover, so a stored date of
                         // yesterday means the catch-up is complete.
@@ -176,14 +176,14 @@ namespace PCAgent
         {
             using (PCAgentIDService printLogService = new PCAgentIDService(Registry.LocalMachine, HttpClientUtility.GetCurrentUserRegPath()))
             {
-                if (printLogService.IsKeyExists(PCAgentIDType.LastPrintLogProcessTime.ToString()))
+                if (printLogService.IsKeyExists(PCAgentIDType.printcountlogs_read.ToString()))
                 {
-                    var jsonString = printLogService.GetValue(PCAgentIDType.LastPrintLogProcessTime.ToString()).ToString();
+                    var jsonString = printLogService.GetValue(PCAgentIDType.printcountlogs_read.ToString()).ToString();
                     var message = NuGetJsonConverter.DeserializeJsonstring<PostMessageUpdated>(jsonString);
                     if (message.LoggedTime.Date > DateTime.Now.Date)
                     {
                         message.LoggedTime = DateTime.Now.AddDays(-1);
-                        printLogService.SetValue(PCAgentIDType.LastPrintLogProcessTime.ToString(), NuGetJsonConverter.SerializeStatusJson(message));
+                        printLogService.SetValue(PCAgentIDType.printcountlogs_read.ToString(), NuGetJsonConverter.SerializeStatusJson(message));
                     }
                 }
             }

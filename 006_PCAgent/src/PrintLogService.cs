@@ -45,9 +45,9 @@ namespace PCAgent
 
                 using (PCAgentIDService printLogService = new PCAgentIDService(Registry.LocalMachine, HttpClientUtility.GetCurrentUserRegPath()))
                 {
-                    if (printLogService.IsKeyExists(PCAgentIDType.LastPrintLogProcessTime.ToString()))
+                    if (printLogService.IsKeyExists(PCAgentIDType.printcountlogs_read.ToString()))
                     {
-                        var jsonString = printLogService.GetValue(PCAgentIDType.LastPrintLogProcessTime.ToString()).ToString();
+                        var jsonString = printLogService.GetValue(PCAgentIDType.printcountlogs_read.ToString()).ToString();
 
                         message = NuGetJsonConverter.DeserializeJsonstring<PostMessageUpdated>(jsonString);
                         // The stored time is the last day already written, so processing resumes
@@ -282,7 +282,7 @@ namespace PCAgent
                 {
                     var message = NuGetJsonConverter.SerializeStatusJson(new PostMessageUpdated { LoggedTime = fromDate });
 
-                    printLogService.SetValue(PCAgentIDType.LastPrintLogProcessTime.ToString(), message);
+                    printLogService.SetValue(PCAgentIDType.printcountlogs_read.ToString(), message);
                 }
             }
             catch (Exception ex)

@@ -31,7 +31,7 @@ namespace PCInformation.implementations
         {
             using (PCAgentIDService pcAgtIdt = new PCAgentIDService())
             {
-                tenantid = pcAgtIdt.GetValue(PCAgentIDType.TENANT_ID_TYPE.ToString()).ToString();
+                tenantid = pcAgtIdt.GetValue(PCAgentIDType.tenant_id.ToString()).ToString();
             }
         }
 

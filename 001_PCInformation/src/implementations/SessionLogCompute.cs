@@ -160,7 +160,7 @@ namespace PCInformation.implementations
             using (PCAgentIDService pcAgtIdt = new PCAgentIDService(Microsoft.Win32.Registry.CurrentUser,
                 HttpClientUtility.GetCurrentUserRegPath()))
             {
-                pstMsgUpdts = NuGetJsonConverter.DeserializeJsonstring<PostMessageUpdated>(pcAgtIdt.GetValue(PCAgentIDType.SESSION_LOG_TYPE.ToString()).ToString().ToString());
+                pstMsgUpdts = NuGetJsonConverter.DeserializeJsonstring<PostMessageUpdated>(pcAgtIdt.GetValue(PCAgentIDType.sessionchange_updated.ToString()).ToString().ToString());
                 if (null == pstMsgUpdts)
                 {
                     pstMsgUpdts = new PostMessageUpdated();

@@ -75,7 +75,7 @@ namespace ZalviRo.Implementations
                 {
                     using (PCAgentIDService idServiceObj = new PCAgentIDService())
                     {
-                        if (string.IsNullOrEmpty((idServiceObj.GetValue(PCAgentIDType.tenantId.ToString())).ToString()))
+                        if (string.IsNullOrEmpty((idServiceObj.GetValue(PCAgentIDType.tenant_id.ToString())).ToString()))
                         {
                             returnVal = PostLogValidateState.Tenant_Id_Unavailable;
                         }

@@ -89,7 +89,7 @@ namespace ZalviRo.Implementations
             {
                 using (PCAgentIDService regServiceObj = new PCAgentIDService())
                 {
-                    displayInfoModel.tenantId = (regServiceObj.GetValue(PCAgentIDType.tenantId.ToString())).ToString();
+                    displayInfoModel.tenantId = (regServiceObj.GetValue(PCAgentIDType.tenant_id.ToString())).ToString();
                 }
                 startingIndex = displayInfoModel.lstdilsplayinfo.FindIndex(delegate (DisplayInfoModel item)
                 {
@@ -119,7 +119,7 @@ namespace ZalviRo.Implementations
                 string Value = APIConnector.NuGetJsonConverter.SerializeStatusJson(new PostMessageUpdated() { LoggedTime = (responseMdl as DisplayPostmodel).loggedTime });
                 using (PCAgentIDService regServiceObj = new PCAgentIDService(Registry.CurrentUser, HttpClientUtility.GetCurrentUserRegPath()))
                 {
-                    regServiceObj.SetValue(PCAgentIDType.display.ToString(), Value);
+                    regServiceObj.SetValue(PCAgentIDType.displaylog_updated.ToString(), Value);
                 }
                 // The log file is deleted only after the registry write succeeds, as both share
                 // one try block.
@@ -139,10 +139,10 @@ namespace ZalviRo.Implementations
 
             using (PCAgentIDService regServiceObj = new PCAgentIDService(Registry.CurrentUser, HttpClientUtility.GetCurrentUserRegPath()))
             {
-                if (regServiceObj.IsKeyExists(PCAgentIDType.display.ToString()))
+                if (regServiceObj.IsKeyExists(PCAgentIDType.displaylog_updated.ToString()))
                 {
                     DateTime todayDate = DateTime.Now.AddDays(-1);
-                    PostMessageUpdated displayInfo = NuGetJsonConverter.DeserializeJsonstring<PostMessageUpdated>((regServiceObj.GetValue(PCAgentIDType.display.ToString())).ToString());
+                    PostMessageUpdated displayInfo = NuGetJsonConverter.DeserializeJsonstring<PostMessageUpdated>((regServiceObj.GetValue(PCAgentIDType.displaylog_updated.ToString())).ToString());
                     // Posted if the saved date is today or later, or is exactly yesterday at
                     // 23:59:59.
                     returnVal = (displayInfo.LoggedTime.Date >= DateTime.Now.Date

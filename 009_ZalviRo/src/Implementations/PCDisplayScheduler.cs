@@ -125,13 +125,13 @@ namespace ZalviRo.Implementations
             // backwards cannot leave the record looking posted into the future.
             using (var service = new PCAgentIDService(Registry.CurrentUser, HttpClientUtility.GetCurrentUserRegPath()))
             {
-                if (service.IsKeyExists(PCAgentIDType.displaychange.ToString()))
+                if (service.IsKeyExists(PCAgentIDType.displaylog_updated.ToString()))
                 {
-                    var messageObject = NuGetJsonConverter.DeserializeJsonstring<PostMessageUpdated>(service.GetValue(PCAgentIDType.displaychange.ToString()).ToString());
+                    var messageObject = NuGetJsonConverter.DeserializeJsonstring<PostMessageUpdated>(service.GetValue(PCAgentIDType.displaylog_updated.ToString()).ToString());
                     if (messageObject.LoggedTime.Date > DateTime.Now.Date)
                     {
                         messageObject.LoggedTime = DateTime.Now;
-                        service.SetValue(PCAgentIDType.displaychange.ToString(), NuGetJsonConverter.SerializeStatusJson(messageObject));
+                        service.SetValue(PCAgentIDType.displaylog_updated.ToString(), NuGetJsonConverter.SerializeStatusJson(messageObject));
                     }
                 }
             }

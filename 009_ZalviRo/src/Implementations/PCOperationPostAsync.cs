@@ -48,8 +48,8 @@ namespace ZalviRo.Implementations
                 {
                     system_name = Dns.GetHostName(),
                     operation_time = DateTime.Now,
-                    user_id = HttpClientUtility.ComputeSha256Hash(service.GetValue(PCAgentIDType.UserID.ToString()).ToString()),
-                    tenant_id = service.GetValue(PCAgentIDType.TenantID.ToString()).ToString(),
+                    user_id = HttpClientUtility.ComputeSha256Hash(service.GetValue(PCAgentIDType.user_id.ToString()).ToString()),
+                    tenant_id = service.GetValue(PCAgentIDType.tenant_id.ToString()).ToString(),
                     version = Assembly.GetExecutingAssembly().GetName().Version.ToString()
                 };
             }

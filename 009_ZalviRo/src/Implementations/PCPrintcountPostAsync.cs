@@ -90,7 +90,7 @@ namespace ZalviRo.Implementations
             {
                 using (var service = new PCAgentIDService())
                 {
-                    printInfoModel.tenantId = service.GetValue(PCAgentIDType.TenantID.ToString()).ToString();
+                    printInfoModel.tenantId = service.GetValue(PCAgentIDType.tenant_id.ToString()).ToString();
                 }
                 // FindIndex returns -1 when no record matches the stored date, which is mapped to
                 // 0 so every record is sent.
@@ -116,7 +116,7 @@ namespace ZalviRo.Implementations
                 var value = NuGetJsonConverter.SerializeStatusJson(new PostMessageUpdated { LoggedTime = (responseMdl as DisplayPostmodel).loggedTime });
                 using (var service = new PCAgentIDService(Registry.CurrentUser, HttpClientUtility.GetCurrentUserRegPath()))
                 {
-                    service.SetValue(PCAgentIDType.PrintchangeSession.ToString(), value);
+                    service.SetValue(PCAgentIDType.printcountlog_updated.ToString(), value);
                 }
                 // The log file is removed once a timestamp is saved; failures here are swallowed
                 // and the timestamp write is kept.
@@ -134,10 +134,10 @@ namespace ZalviRo.Implementations
             bool valid = false;
             using (var service = new PCAgentIDService(Registry.CurrentUser, HttpClientUtility.GetCurrentUserRegPath()))
             {
-                if (service.IsKeyExists(PCAgentIDType.PrintchangeSession.ToString()))
+                if (service.IsKeyExists(PCAgentIDType.printcountlog_updated.ToString()))
                 {
                     var previousday = DateTime.Now.AddDays(-1);
-                    var messageObject = NuGetJsonConverter.DeserializeJsonstring<PostMessageUpdated>(service.GetValue(PCAgentIDType.PrintchangeSession.ToString()).ToString());
+                    var messageObject = NuGetJsonConverter.DeserializeJsonstring<PostMessageUpdated>(service.GetValue(PCAgentIDType.printcountlog_updated.ToString()).ToString());
                     // Counts as posted if the stored time is today or later, or exactly 23:59:59
                     // yesterday; e.g. on 20 June, 19 June 23:59:59 qualifies, 19 June 18:00 does
                     // not.

@@ -76,16 +76,16 @@ namespace ZalviRo.Implementations
         {
             using (var service = new PCAgentIDService(Registry.CurrentUser, HttpClientUtility.GetCurrentUserRegPath()))
             {
-                if (service.IsKeyExists(PCAgentIDType.PrintchangeSession.ToString()))
+                if (service.IsKeyExists(PCAgentIDType.printcountlog_updated.ToString()))
                 {
-                    var messageObject = NuGetJsonConverter.DeserializeJsonstring<PostMessageUpdated>(service.GetValue(PCAgentIDType.PrintchangeSession.ToString()).ToString());
+                    var messageObject = NuGetJsonConverter.DeserializeJsonstring<PostMessageUpdated>(service.GetValue(PCAgentIDType.printcountlog_updated.ToString()).ToString());
                     if (messageObject.LoggedTime.Date > DateTime.Now.Date)
                     {
                         // A future timestamp is moved to yesterday at the current time, which is
                         // not 23:59:59, so IsPCLogPosted reads it as not posted and the upload
                         // runs again.
                         messageObject.LoggedTime = DateTime.Now.AddDays(-1);
-                        service.SetValue(PCAgentIDType.PrintchangeSession.ToString(), NuGetJsonConverter.SerializeStatusJson(messageObject));
+                        service.SetValue(PCAgentIDType.printcountlog_updated.ToString(), NuGetJsonConverter.SerializeStatusJson(messageObject));
                     }
                 }
             }

@@ -92,7 +92,7 @@ namespace ZalviRo.Implementations
                 var value = NuGetJsonConverter.SerializeStatusJson(new PostMessageUpdated { LoggedTime = (responseMdl as DisplayPostmodel).loggedTime });
                 using (var service = new PCAgentIDService(Registry.CurrentUser, HttpClientUtility.GetCurrentUserRegPath()))
                 {
-                    service.SetValue(PCAgentIDType.SignoffSession.ToString(), value);
+                    service.SetValue(PCAgentIDType.sessionchange_updated.ToString(), value);
                 }
             }
             catch
@@ -106,10 +106,10 @@ namespace ZalviRo.Implementations
             bool valid = false;
             using (var service = new PCAgentIDService(Registry.CurrentUser, HttpClientUtility.GetCurrentUserRegPath()))
             {
-                if (service.IsKeyExists(PCAgentIDType.SignoffSession.ToString()))
+                if (service.IsKeyExists(PCAgentIDType.sessionchange_updated.ToString()))
                 {
                     var previousday = DateTime.Now.AddDays(-1);
-                    var messageObject = NuGetJsonConverter.DeserializeJsonstring<PostMessageUpdated>(service.GetValue(PCAgentIDType.SignoffSession.ToString()).ToString());
+                    var messageObject = NuGetJsonConverter.DeserializeJsonstring<PostMessageUpdated>(service.GetValue(PCAgentIDType.sessionchange_updated.ToString()).ToString());
                     // Posted means the stored time is today or later, or exactly 23:59:59
                     // yesterday.
                     valid = ((messageObject.LoggedTime.Date >= DateTime.Now.Date) ||

@@ -118,15 +118,15 @@ namespace ZalviRo.Implementations
         {
             using (var service = new PCAgentIDService(Registry.CurrentUser, HttpClientUtility.GetCurrentUserRegPath()))
             {
-                if (service.IsKeyExists(PCAgentIDType.SignoffSession.ToString()))
+                if (service.IsKeyExists(PCAgentIDType.sessionchange_updated.ToString()))
                 {
-                    var messageObject = NuGetJsonConverter.DeserializeJsonstring<PostMessageUpdated>(service.GetValue(PCAgentIDType.SignoffSession.ToString()).ToString());
+                    var messageObject = NuGetJsonConverter.DeserializeJsonstring<PostMessageUpdated>(service.GetValue(PCAgentIDType.sessionchange_updated.ToString()).ToString());
                     // A future timestamp is moved to yesterday at the current time, not 23:59:59,
                     // so the next check treats yesterday as not yet posted.
                     if (messageObject.LoggedTime.Date > DateTime.Now.Date)
                     {
                         messageObject.LoggedTime = DateTime.Now.AddDays(-1);
-                        service.SetValue(PCAgentIDType.SignoffSession.ToString(), NuGetJsonConverter.SerializeStatusJson(messageObject));
+                        service.SetValue(PCAgentIDType.sessionchange_updated.ToString(), NuGetJsonConverter.SerializeStatusJson(messageObject));
                     }
                 }
             }

@@ -107,10 +107,10 @@ namespace ZalviRo.Implementations
 
                 using (var pcAgentId = new PCAgentIDService())
                 {
-                    pcItemsModel.tenant_id = pcAgentId.GetValue(PCAgentIDType.TenantId.ToString()).ToString();
+                    pcItemsModel.tenant_id = pcAgentId.GetValue(PCAgentIDType.tenant_id.ToString()).ToString();
                     // The user id is sent only as a SHA-256 hash, while the tenant id is sent as
                     // stored.
-                    pcItemsModel.user_id = HttpClientUtility.ComputeSha256Hash(pcAgentId.GetValue(PCAgentIDType.UserId.ToString()).ToString());
+                    pcItemsModel.user_id = HttpClientUtility.ComputeSha256Hash(pcAgentId.GetValue(PCAgentIDType.user_id.ToString()).ToString());
                 }
             }
             catch (Exception) { }
@@ -130,7 +130,7 @@ namespace ZalviRo.Implementations
             { LoggedTime = DateTime.Now });
             using (var pcAgentId = new PCAgentIDService(Registry.CurrentUser, HttpClientUtility.GetCurrentUserRegPath()))
             {
-                pcAgentId.SetValue(PCAgentIDType.PC_Stat_Log_Time.ToString(), postDate);
+                pcAgentId.SetValue(PCAgentIDType.pcstatuslog_updated.ToString(), postDate);
             }
 
             IsScheduled = isActiveProcessing;
@@ -154,9 +154,9 @@ namespace ZalviRo.Implementations
             {
                 if (schDateTime <= DateTime.Now)
                 {
-                    if (pcAgentId.IsKeyExists(PCAgentIDType.PC_Stat_Log_Time.ToString()))
+                    if (pcAgentId.IsKeyExists(PCAgentIDType.pcstatuslog_updated.ToString()))
                     {
-                        var postDataObj = pcAgentId.GetValue(PCAgentIDType.PC_Stat_Log_Time.ToString()).ToString().DeserializeJsonstring<PostMessageUpdated>();
+                        var postDataObj = pcAgentId.GetValue(PCAgentIDType.pcstatuslog_updated.ToString()).ToString().DeserializeJsonstring<PostMessageUpdated>();
                         result = postDataObj.LoggedTime.Year == DateTime.Now.Year
                             && postDataObj.LoggedTime.Month == DateTime.Now.Month
                             && postDataObj.LoggedTime.Day == DateTime.Now.Day;
