@@ -26,7 +26,7 @@ namespace APIConnector
             return result;
         }
 
-        public static T DeserializeJsonstring<T>(string jsonformatdata)
+        public static T DeserializeJsonstring<T>(this string jsonformatdata)
         {
             return JsonConvert.DeserializeObject<T>(jsonformatdata);
         }

@@ -1,6 +1,7 @@
 using APIConnector;
 using PCInformation;
 using ZalviRo.Implementations;
+using ZalviRo.Interface;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -11,7 +11,7 @@ namespace ZalviRo.Implementations
         public PCOperationScheduler(BasePostAsync basePostAsync) : base(basePostAsync) { }
         public override void StartScheduler()
         {
-            var clientController = new Controllers.PCItemsPostController(postAsync);
+            var clientController = new PCItemsPostController(postAsync);
             clientController.ClientProcessCompletedEvent += ClientController_ClientProcessCompletedEvent;
             lstClientController.Add(clientController);
             clientController.PostPCItems();

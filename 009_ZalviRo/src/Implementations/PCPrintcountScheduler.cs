@@ -45,7 +45,7 @@ namespace ZalviRo.Implementations
         }
         void PostPCStatus()
         {
-            var clientController = new Controllers.PCItemsPostController(postAsync);
+            var clientController = new PCItemsPostController(postAsync);
             clientController.ClientProcessCompletedEvent += ClientController_ClientProcessCompletedEvent;
             lstClientController.Add(clientController);
             clientController.PostPCItems();
