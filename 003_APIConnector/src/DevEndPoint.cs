@@ -3,7 +3,7 @@ namespace APIConnector
     public class DevEndPoint : EndPointData
     {
         public DevEndPoint() {
-            ApiKey = "YOUR_API_KEY";
+            ApiKey = "CMJThbIkUJJEkEKLYx107g==";
             ScheduleTime = "00:00:00";
             ServiceName = "qa2-lmsgw-v1";
             EndPoint = "agent-api.example";

@@ -164,7 +164,7 @@ namespace APIConnector
         public static string GetCommonLocationPath()
         {
             string filepath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-            return $"{filepath}\\{"Sharp\\PCAgent"}";
+            return Path.Combine(filepath, "Sharp", "PCAgent");
         }
         #endregion
 
@@ -368,21 +368,21 @@ namespace APIConnector
         }
 
         /// <summary>
-        /// The day offset is relative to today, so -1 gives yesterday's session file; the PcAgent
+        /// The day offset is relative to today, so -1 gives yesterday's session file; the PCAgent
         /// folder is created when missing.
         /// </summary>
         public static string GetSessionloggerpath(int day = 0)
         {
             if (!Directory.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData)
-                , "PcAgent")))
+                , "PCAgent")))
             {
                 Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData)
-                , "PcAgent"));
+                , "PCAgent"));
             }
             DateTime logDay = DateTime.Now.AddDays(day);
             string filename = string.Format("{0}{1}{2:00}{3:00}.json", GetSessionFilePrefix(), logDay.Year, logDay.Month, logDay.Day);
             return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData)
-                , "PcAgent", 
+                , "PCAgent", 
                 filename);
         }
 
@@ -406,13 +406,12 @@ namespace APIConnector
             return Path.Combine(GetCommonLocationPath(), $"{filename}");
         }
         /// <summary>
-        /// This folder differs in letter case from the one built by GetSessionloggerpath, which
-        /// only matters on a case-sensitive file system.
+        /// The folder GetSessionloggerpath writes the session logs into.
         /// </summary>
         public static string GetAppDataPath()
         {
             string filepath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            return $"{filepath}\\{"PCAgent"}";
+            return Path.Combine(filepath, "PCAgent");
         }
         public static List<string> GetSessionfilteredfiles()
         {
