@@ -133,7 +133,7 @@ namespace TSVerification
 		/// <param name="e"></param>
 		private void Button_CSVFolderBrowse_Click(object sender, RoutedEventArgs e)
 		{
-			DialogResult dlgRet = DialogResult.None;
+			DialogResult dlgRet = TSVerification.DialogResult.None;
 
 			FolderBrowserDialog dlg = new FolderBrowserDialog();
 
@@ -164,7 +164,7 @@ namespace TSVerification
 			}
 
 			// OKが選択されたら、選択したフォルダーを表示する
-			if (dlgRet == DialogResult.OK)
+			if (dlgRet == TSVerification.DialogResult.OK)
 			{
 				TextBox_CSVFolder.Text = dlg.SelectedPath;
 				TextBox_CSVFolder.Select(TextBox_CSVFolder.Text.Length, 0);
