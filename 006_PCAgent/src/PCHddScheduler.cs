@@ -1,4 +1,5 @@
 using APIConnector;
+using PCAgent.Interfaces;
 using System;
 using System.Globalization;
 using System.IO;

@@ -269,12 +269,19 @@ namespace PCAgent
                         // Grant read access to everyone
                         FileSystemAccessRule accessRle = new FileSystemAccessRule(new NTAccount("everyone"), FileSystemRights.Read, AccessControlType.Allow);
 
-                        // Read the file's current security information and add the rule
-                        FileSecurity fileSecurity = File.GetAccessControl(filepath);
-                        // Adds an Everyone read rule on every append, so the service account's
-                        // files can be read by other processes.
-                        fileSecurity.AddAccessRule(accessRle);
-                        File.SetAccessControl(filepath, fileSecurity);
+                        try
+                        {
+                            // Read the file's current security information and add the rule
+                            FileSecurity fileSecurity = File.GetAccessControl(filepath);
+                            // Adds an Everyone read rule on every append, so the service account's
+                            // files can be read by other processes.
+                            fileSecurity.AddAccessRule(accessRle);
+                            File.SetAccessControl(filepath, fileSecurity);
+                        }
+                        catch (PlatformNotSupportedException)
+                        {
+                            // No file ACLs on this host: the file keeps its default permissions.
+                        }
                     }
 
                 }

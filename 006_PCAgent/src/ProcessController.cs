@@ -104,9 +104,9 @@ namespace PCAgent
                                 {
 
                                     // Takes the third colon-separated part of the serialized raw
-                                    // object and strips the trailing "\r\n}". This relies on the
+                                    // object and strips the trailing line end and "}". This relies on the
                                     // layout of the JSON text produced by the converter.
-                                    key_value.Add(attributes.name, result[index].ata_smart_attributes.table[rowIndex].raw.ToString().Split(':')[2].Replace("\r\n}", "").Trim());
+                                    key_value.Add(attributes.name, result[index].ata_smart_attributes.table[rowIndex].raw.ToString().Split(':')[2].Replace(Environment.NewLine + "}", "").Trim());
                                     rowIndex++;
                                 }
 
@@ -114,7 +114,7 @@ namespace PCAgent
 
                             //Object
                             case Constants.Obj:
-                                key_value.Add(prop.Name, prop.GetValue(item).ToString().Split(':')[1].Replace("\r\n}", "").Trim());
+                                key_value.Add(prop.Name, prop.GetValue(item).ToString().Split(':')[1].Replace(Environment.NewLine + "}", "").Trim());
                                 break;
 
                             //NVMe
