@@ -81,5 +81,32 @@ namespace Program.Tests
 
             Assert.Equal("Error: " + new System.ComponentModel.Win32Exception(67).Message, output.Trim());
         }
+    
+        [Fact]
+        public void ServiceControllerApp_ArgumentRules()
+        {
+            Environment.SetEnvironmentVariable("SCM_DATA_DIR", Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()));
+            MethodInfo isValid = typeof(ServiceControllerApp.ServiceAgent).Assembly.GetType("ServiceControllerApp.Program")
+                .GetMethod("IsValidArguments", BindingFlags.NonPublic | BindingFlags.Static);
+            Func<string[], bool> valid = args => (bool)isValid.Invoke(null, new object[] { args });
+
+            Assert.False(valid(new string[0]));
+            Assert.False(valid(new[] { "-start" }));
+            Assert.False(valid(new[] { "-stop", "extra" }));
+            Assert.False(valid(new[] { "-installpcagent" }));
+            Assert.True(valid(new[] { "-InstallPCAgent", "PCAgent.exe" }));
+            Assert.False(valid(new[] { "-params", "-sendpcstatus" }));
+
+            string scm = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(scm);
+            File.WriteAllLines(Path.Combine(scm, "PCAgentService.service"), new[] { "PCAgent.exe", "Automatic" });
+            Environment.SetEnvironmentVariable("SCM_DATA_DIR", scm);
+            Assert.True(valid(new[] { "-start" }));
+            Assert.True(valid(new[] { "-params", "-sendpcstatus" }));
+            Assert.True(valid(new[] { "-params", "a", "b", "c" }));
+            Assert.False(valid(new[] { "-params" }));
+            Assert.False(valid(new[] { "-params", "a", "b", "c", "d" }));
+            Assert.Contains("not correct", RunMain(typeof(ServiceControllerApp.ServiceAgent).Assembly, "-restart"));
+        }
     }
 }

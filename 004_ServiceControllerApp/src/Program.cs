@@ -53,6 +53,9 @@ namespace ServiceControllerApp
                     // the file check.
                     iServiceAgent.InstallUnInstallService(new string[] { "/u", "/LogFile=", args[1] });
                     break;
+                case "-params":
+                    iServiceAgent.SendParams(args.Skip(1).ToArray());
+                    break;
                 default:
                     System.Console.WriteLine($"Given service status type is not correct.\nIt should be either \"start\" or \"stop\"");
                     break;
@@ -102,6 +105,19 @@ namespace ServiceControllerApp
                     if (!((args.Length % 2 == 0) || args.Contains("-sendpcstatus")))
                     {
                         System.Console.WriteLine($"Invalid arguments.\n Syntax is ServiceControllerApp.exe -installpcagent/-uninstallpcagent <PCAgentService binaries location>");
+                        isValid = false;
+                    }
+                    break;
+                case "-params":
+                    if (args.Length < minNoOfArgsforParams || args.Length > maxNoOfArgsforParams)
+                    {
+                        System.Console.WriteLine($"Invalid arguments.\n Syntax is ServiceControllerApp.exe -params <arguments>");
+                        isValid = false;
+                    }
+
+                    if (!ServiceUtllity.IsServiceExists(serviceName))
+                    {
+                        System.Console.WriteLine($"Invalid arguments.\n Service doesnot exists");
                         isValid = false;
                     }
                     break;
