@@ -101,7 +101,7 @@ namespace PCInformation
                 // The date is taken from the text after the last underscore in the file name, so a
                 // name like prefix_20240105.json yields 5 Jan 2024; any other shape throws and
                 // marks the file not valid.
-                if (default(DateTime) != loggedTime && loggedDate.Date < loggedTime.Date)
+                if (default(DateTime) != loggedTime && loggedDate < loggedTime)
                 {
                     loggedDate = loggedTime;
                 }

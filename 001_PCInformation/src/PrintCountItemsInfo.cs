@@ -59,7 +59,7 @@ namespace PCInformation
                 loggedDate = DateTime.ParseExact(datestr, "yyyyMMdd", CultureInfo.InvariantCulture);
 
                 // Never reports a date earlier than the last logged time.
-                if (default(DateTime) != loggedTime && loggedDate.Date < loggedTime.Date)
+                if (default(DateTime) != loggedTime && loggedDate < loggedTime)
                 {
                     loggedDate = loggedTime;
                 }
