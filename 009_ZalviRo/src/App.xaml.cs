@@ -47,6 +47,7 @@ namespace ZalviRo
             catch { }
             
             if (pcAgentCtrl == null) { pcAgentCtrl = Agent.GetInstance(); }
+            setNotifyIcon();
             // The service control must exist before the logon post so later lock and unlock events
             // are captured.
             if (pcAgentform == null) { pcAgentform = new PCAgentService(); }
