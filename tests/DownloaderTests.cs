@@ -54,6 +54,8 @@ namespace Program.Tests
             {
                 return;
             }
+            // No form message loop runs here, so awaits inside the form must not return to it.
+            System.Windows.Forms.WindowsFormsSynchronizationContext.AutoInstall = false;
             byte[] installer = new byte[4096];
             new Random(1).NextBytes(installer);
             string version = "test-" + Guid.NewGuid().ToString("N");
