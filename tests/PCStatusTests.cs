@@ -15,8 +15,18 @@ namespace Program.Tests
     /// <summary>
     /// The PC status snapshot (001_PCInformation) over WMI stand-in data, and its post.
     /// </summary>
-    public class PCStatusTests
+    public class PCStatusTests : IDisposable
     {
+        private static string HddFile
+        {
+            get { return Path.Combine(TestEnv.CommonFolder(), HttpClientUtility.GetHDDFilePrefix() + $"{DateTime.Now:yyyyMMdd}.json"); }
+        }
+
+        public void Dispose()
+        {
+            File.Delete(HddFile);
+        }
+
         private static string RelativePath(string cls, string id)
         {
             return $"{cls}.DeviceID=\"{id.Replace(@"\", @"\\")}\"";
@@ -65,8 +75,7 @@ namespace Program.Tests
             string file = Path.GetTempFileName();
             File.WriteAllText(file, root.ToString());
             Environment.SetEnvironmentVariable("WMI_DATA_FILE", file);
-            File.WriteAllText(Path.Combine(TestEnv.CommonFolder(), HttpClientUtility.GetHDDFilePrefix() + $"{DateTime.Now:yyyyMMdd}.json"),
-                              NuGetJsonConverter.SerializeStatusJson(new PcAgentServiceData()));
+            File.WriteAllText(HddFile, NuGetJsonConverter.SerializeStatusJson(new PcAgentServiceData()));
         }
 
         [Fact]
