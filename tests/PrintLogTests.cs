@@ -37,6 +37,7 @@ namespace Program.Tests
         [Fact]
         public void PrintLogPass_WritesYesterdaysRealJobsOnceAndStoresTheDay()
         {
+            TestEnv.ResetAgentKey();
             Registry.LocalMachine.DeleteSubKeyTree(HttpClientUtility.GetCurrentUserRegPath(), false);
             DateTime yesterday = DateTime.UtcNow.Date.AddDays(-1).AddHours(10);
             string events = Path.GetTempFileName();
