@@ -155,6 +155,11 @@ public partial class MainWindow : Window
                 }
                 m_iMaxNumberVerificationFiles = setting.iMaxNumberVerificationFiles;
                 m_iMaxNumberFolderList = setting.iMaxNumberFolderList;
+                // FolderAdd works each saved folder's status out again.
+                foreach (FolderListClass folder in setting.VerificationFolders)
+                {
+                    ((MainWindowViewModel)DataContext).FolderAdd(folder.Name);
+                }
             }
         }
         catch
