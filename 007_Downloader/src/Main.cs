@@ -295,6 +295,10 @@ namespace Downloader
 
                     if (installer_path == "")
                     {
+                        // A failed download leaves no progress worker running, so that Retry can
+                        // start it again and no progress report reaches a closed form.
+                        bgworker?.CancelAsync();
+                        while (bgworker?.IsBusy == true) await Task.Delay(100);
                         this.Invoke(new DelegateDownloadFinished(DownloadFinished), "downloadError");
                         return;
                     }
