@@ -46,6 +46,38 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void SessionCarriedOverMidnightEndsAtTheLastPollAndNotAfterALogoff()
+        {
+            TestEnv.ResetAgentKey();
+            string prevFile = HttpClientUtility.GetSessionloggerpath(-3), currFile = HttpClientUtility.GetSessionloggerpath(-2);
+            string prevPolls = HttpClientUtility.GetPollingloggerpath(prevFile), currPolls = HttpClientUtility.GetPollingloggerpath(currFile);
+            DateTime prev = DateTime.Now.Date.AddDays(-3), curr = prev.AddDays(1);
+            TestEnv.CommonFolder();
+            File.WriteAllText(currFile, NuGetJsonConverter.SerializeStatusJson(new LogData { user_id = "u", type = "Logon", log_time = curr.AddHours(9) })
+                                      + NuGetJsonConverter.SerializeStatusJson(new LogData { user_id = "u", type = "Logoff", log_time = curr.AddHours(12) }));
+            File.WriteAllText(currPolls, NuGetJsonConverter.SerializeStatusJson(new PollingData { poll_time = curr.AddHours(9).AddMinutes(1) }));
+            try
+            {
+                // Polling stopped at 17:00 and resumed after the next day's first entry.
+                File.WriteAllText(prevFile, NuGetJsonConverter.SerializeStatusJson(new LogData { user_id = "u", type = "Logon", log_time = prev.AddHours(16).AddMinutes(58) }));
+                File.WriteAllText(prevPolls, NuGetJsonConverter.SerializeStatusJson(new PollingData { poll_time = prev.AddHours(16).AddMinutes(59) })
+                                           + NuGetJsonConverter.SerializeStatusJson(new PollingData { poll_time = prev.AddHours(17) }));
+                var session = Assert.Single(new SessionLogoff(currFile).Compute());
+                Assert.Equal(prev.AddHours(17), session.logged_out_time);
+
+                // A day that ended with a logoff carries no session, even without its polling file.
+                File.WriteAllText(prevFile, NuGetJsonConverter.SerializeStatusJson(new LogData { user_id = "u", type = "Logon", log_time = prev.AddHours(9) })
+                                          + NuGetJsonConverter.SerializeStatusJson(new LogData { user_id = "u", type = "Logoff", log_time = prev.AddHours(17) }));
+                File.Delete(prevPolls);
+                Assert.Empty(new SessionLogoff(currFile).Compute());
+            }
+            finally
+            {
+                foreach (string file in new[] { prevFile, currFile, prevPolls, currPolls }) File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void SessionLogOfEarlierDayIsListedAndPaired()
         {
             TestEnv.ResetAgentKey();

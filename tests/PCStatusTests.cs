@@ -97,6 +97,26 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void GetPCItems_KeepsFileDisksWmiLacksAndPassesOverDisksWithoutMediaType()
+        {
+            TestEnv.ResetAgentKey();
+            WriteStatusData("Test CPU");
+            string wmi = Environment.GetEnvironmentVariable("WMI_DATA_FILE");
+            JObject root = JObject.Parse(File.ReadAllText(wmi));
+            ((JArray)root["root\\cimv2"]["Win32_DiskDrive"]).Add(new JObject { ["DeviceID"] = @"\\.\PHYSICALDRIVE2", ["Model"] = "Card Reader", ["MediaType"] = JValue.CreateNull() });
+            File.WriteAllText(wmi, root.ToString());
+            var data = new PcAgentServiceData();
+            data.smartData.Add(new SmartHDDInfo { device_name = "Old Disk" });
+            File.WriteAllText(HddFile, NuGetJsonConverter.SerializeStatusJson(data));
+
+            var disks = (List<SmartHDDInfo>)((Dictionary<string, object>)new PCItemsInfo().GetPCItems())["smart_info"];
+
+            Assert.Equal(new[] { "Old Disk", "Disk One", "Disk Two" }, disks.Select(d => d.device_name));
+            Assert.Empty(disks[0].drive_letter);
+            Assert.Equal(new[] { "C", "D" }, disks[1].drive_letter);
+        }
+
+        [Fact]
         public async Task PCStatus_PostsTheSnapshotWithCpuAndMachineValues()
         {
             int before = TestEnv.ResetAgentKey();

@@ -65,12 +65,13 @@ namespace PCInformation
             {
                 var storage_model = new List<string>();
                 var serviceData = new PcAgentServiceData();
-                ManagementObjectSearcher modelList = new ManagementObjectSearcher("select * from Win32_DiskDrive");
-                foreach (ManagementObject hdd in modelList.Get())
+                using ManagementObjectSearcher modelList = new ManagementObjectSearcher("select * from Win32_DiskDrive");
+                using ManagementObjectCollection hdds = modelList.Get();
+                foreach (ManagementObject hdd in hdds)
                 {
                     // Only fixed media is listed; removable and external drives stay out of the
                     // model list.
-                    if (hdd.Properties["MediaType"].Value.ToString().ToLower().Trim().Contains("fixed"))
+                    if (hdd.Properties["MediaType"].Value?.ToString().ToLower().Trim().Contains("fixed") == true)
                         storage_model.Add(hdd.Properties["Model"].Value.ToString());
                 }
 
@@ -128,6 +129,15 @@ namespace PCInformation
                 if (!itemsvaluelist.Keys.Contains("no_auto_update"))
                 {
                     itemsvaluelist.Add("no_auto_update", "-1");
+                }
+
+                // The remaining keys take the defaults of a new PcAgentServiceData.
+                foreach (var key in new[] { "auto_admin_logon", "auto_username_avail", "auto_password_avail", "installer_version" })
+                {
+                    if (!itemsvaluelist.Keys.Contains(key))
+                    {
+                        itemsvaluelist.Add(key, typeof(PcAgentServiceData).GetProperty(key).GetValue(new PcAgentServiceData()));
+                    }
                 }
             }
         }
@@ -269,16 +279,17 @@ namespace PCInformation
 
         /// <summary>
         /// Returns "drive_letter" as a List of letters without the colon, such as "C". If no disk
-        /// model matches it stays a string, and the caller's cast then throws.
+        /// model matches the list stays empty.
         /// </summary>
         private Dictionary<string, Object> GetDriveList(string devicenmae)
         {
             var parms = new Dictionary<string, Object>();
-            parms.Add("drive_letter", "");
+            parms.Add("drive_letter", new List<string>());
             try
             {
-                ManagementObjectSearcher modelList = new ManagementObjectSearcher("select * from Win32_DiskDrive");
-                foreach (ManagementObject hdd in modelList.Get())
+                using ManagementObjectSearcher modelList = new ManagementObjectSearcher("select * from Win32_DiskDrive");
+                using ManagementObjectCollection hdds = modelList.Get();
+                foreach (ManagementObject hdd in hdds)
                 {
                     try
                     {
@@ -288,18 +299,19 @@ namespace PCInformation
                             continue;
                         }
                         var driveletters = new List<string>();
-                        ManagementObjectSearcher query = new ManagementObjectSearcher(
+                        using ManagementObjectSearcher query = new ManagementObjectSearcher(
                             $"associators of {{{hdd.Path.RelativePath}}} where AssocClass = Win32_DiskDriveToDiskPartition"
                         );
-
-                        foreach (ManagementObject mo in query.Get())
+                        using ManagementObjectCollection partitions = query.Get();
+                        foreach (ManagementObject mo in partitions)
                         {
                             try
                             {
-                                ManagementObjectSearcher driveDetails = new ManagementObjectSearcher(
+                                using ManagementObjectSearcher driveDetails = new ManagementObjectSearcher(
                                  $"associators of {{{mo.Path.RelativePath}}} where AssocClass = Win32_LogicalDiskToPartition"
                                 );
-                                foreach (ManagementObject drive in driveDetails.Get())
+                                using ManagementObjectCollection drives = driveDetails.Get();
+                                foreach (ManagementObject drive in drives)
                                 {
                                     try
                                     {
@@ -329,8 +341,7 @@ namespace PCInformation
 
         /// <summary>
         /// Waits for today's SMART file: one 60 second pause if it is missing or unreadable, then
-        /// one more check that gives up. The second check parses the file as a bare list, unlike
-        /// the first.
+        /// one more check that gives up.
         /// </summary>
         private HDDValidationState GetHDDValidateState()
         {
@@ -371,7 +382,7 @@ namespace PCInformation
                         {
                             if (File.Exists(GetHDDFilepath()))
                             {
-                                NuGetJsonConverter.DeserializeJsonfile<List<SmartHDDInfo>>(GetHDDFilepath());
+                                NuGetJsonConverter.DeserializeJsonfile<PcAgentServiceData>(GetHDDFilepath());
                                 retryMode = HDDValidationState.IsValid;
                             }
                             else

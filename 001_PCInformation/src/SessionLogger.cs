@@ -14,12 +14,13 @@ namespace PCInformation
         {
             using (Logger log = new Logger(HttpClientUtility.GetSessionloggerpath()))
             {
+                DateTime now = DateTime.Now;
                 var loginfo = new LogData
                 {
                     user_id = HttpClientUtility.ComputeSha256Hash(Environment.UserName),
                     type = sessionType,
-                    log_time = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day,
-                    DateTime.Now.Hour, DateTime.Now.Minute, 00, DateTimeKind.Local)
+                    log_time = new DateTime(now.Year, now.Month, now.Day,
+                    now.Hour, now.Minute, 00, DateTimeKind.Local)
                 };
                 log.WrapText(NuGetJsonConverter.SerializeStatusJson(loginfo));
             }

@@ -81,12 +81,9 @@ namespace PCInformation.implementations
                 // entries.
                 if (CurrDaylogentries.Count != 0 && PrevDaylogentries.Count != 0)
                 {
-                    // Stop if the previous day ended with a logoff and both polling files have
-                    // data, or if a logon on the previous day is already paired with a logoff as
-                    // the first entry of the current day.
-                    if ((pollingEntries2.Count != 0 &&
-                        pollingEntries1.Count != 0
-                    && PrevDaylogentries[(PrevDaylogentries.Count - 1)].type.ToLower().Equals(SessionState.logoff.ToString()))
+                    // Stop if the previous day ended with a logoff, or if a logon on the previous
+                    // day is already paired with a logoff as the first entry of the current day.
+                    if (PrevDaylogentries[(PrevDaylogentries.Count - 1)].type.ToLower().Equals(SessionState.logoff.ToString())
                     || (PrevDaylogentries[(PrevDaylogentries.Count - 1)].type.ToLower().Equals(SessionState.logon.ToString())
                     && CurrDaylogentries[0].type.ToLower().Equals(SessionState.logoff.ToString()))) return logInOutInfo;
 
@@ -123,12 +120,16 @@ namespace PCInformation.implementations
                         {
                             // A gap of more than one minute between consecutive polls marks the
                             // shutdown, and the logoff takes the time of the last poll before the
-                            // gap; with no gap it keeps the first entry time of the current day.
+                            // gap; with no gap it takes the time of the last poll.
                             if (Convert.ToInt16((pollinglistPrevDay[i + 1].poll_time - pollinglistPrevDay[i].poll_time).TotalMinutes) > 1)
                             {
                                 tempLogOutData.log_time = pollinglistPrevDay[i].poll_time;
                                 break;
                             }
+                        }
+                        else
+                        {
+                            tempLogOutData.log_time = pollinglistPrevDay[i].poll_time;
                         }
                     }
                     return Compute(new List<LogData> { PrevDaylogentries[(PrevDaylogentries.Count - 1)] }, new List<LogData> { tempLogOutData });

@@ -75,7 +75,7 @@ namespace PCInformation.implementations
                         filteredLogdata.Add(GetTempLogData(sessionState.ToString()));
                     else
                     {
-                        if (filteredLogdata[filteredLogdata.Count - 1].type.ToLower().Equals(SessionState.logon))
+                        if (filteredLogdata[filteredLogdata.Count - 1].type.ToLower().Equals(SessionState.logon.ToString()))
                             if (filteredLogdata[filteredLogdata.Count - 1].log_time.Equals(default(DateTime)))
                                 filteredLogdata.RemoveAt(filteredLogdata.Count - 1);
                     }
