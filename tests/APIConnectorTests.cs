@@ -25,6 +25,22 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void JsonIdService_ReadsTheIdsFileUnderApplicationData()
+        {
+            string file = Path.Combine(HttpClientUtility.GetAppPath(), "Lanvano-Office", "pcagent_ids.json");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, "{\"tenant_id\":\"T9\"}");
+            try
+            {
+                Assert.Equal("T9", new PCAgentIDJsonService().GetValue("tenant_id"));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public async Task PostAsync_DevEndpointReachesGateway()
         {
             int before = TestEnv.ResetAgentKey();

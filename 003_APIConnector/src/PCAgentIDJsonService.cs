@@ -15,9 +15,7 @@ namespace APIConnector
         public PCAgentIDJsonService()
         {
             operationType = PCAgentOperationType.PCAgent_Ids;
-            // GetAppPath already returns the Roaming folder, so this path has a second nested
-            // Roaming folder in it.
-            filepath = Path.Combine(HttpClientUtility.GetAppPath(), @"Roaming\Lanvano-Office\pcagent_ids.json");
+            filepath = Path.Combine(HttpClientUtility.GetAppPath(), @"Lanvano-Office\pcagent_ids.json");
         }
 
         public PCAgentIDJsonService(PCAgentOperationType opertype, string filename)
@@ -53,7 +51,7 @@ namespace APIConnector
             }
             catch (Exception exce)
             {
-                //Nothing to do here                
+                throw;
             }
         }
         public void Dispose()

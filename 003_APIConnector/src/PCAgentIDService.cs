@@ -13,6 +13,10 @@ namespace APIConnector
          /// SearchKey checks it for null.
          /// </summary>
          RegistryKey registryHiveType;
+        /// <summary>
+        /// True when this instance opened registryHiveType itself and so closes it on Dispose.
+        /// </summary>
+        private bool ownsHive;
         public string serviceInstalledRegistryPath = string.Empty;
         public PCAgentIDService()
         {
@@ -37,6 +41,7 @@ namespace APIConnector
                 registryView = RegistryView.Registry64;
             }
             registryHiveType = RegistryKey.OpenBaseKey(registryHive, registryView);
+            ownsHive = true;
             serviceInstalledRegistryPath = baseKey;
         }
         /// <summary>
@@ -47,6 +52,7 @@ namespace APIConnector
         {
             serviceInstalledRegistryPath = baseKey;
             registryHiveType = Registry.LocalMachine.OpenSubKey(baseKey);
+            ownsHive = true;
         }
         /// <summary>
         /// check weather  subkey exists already availbale if not create SubKey
@@ -117,7 +123,7 @@ namespace APIConnector
                 // After the dashes are stripped, Char.Parse needs exactly one character, so a flag
                 // such as "-tenant" throws FormatException.
                 string keyType = GetPCAgentIDType(args[i].TrimStart('-'));
-                if (!string.IsNullOrEmpty(keyType))
+                if (!string.IsNullOrEmpty(keyType) && i + 1 < args.Length)
                 {
                     SetValue(keyType.ToString(), args[++i]);
                 }
@@ -179,10 +185,15 @@ namespace APIConnector
         }
 
         /// <summary>
-        /// Only drops the reference; the registry key itself is not closed here.
+        /// Closes the key this instance opened itself, then drops the reference; a hive handed in
+        /// by the caller stays open.
         /// </summary>
         public void Dispose()
         {
+            if (ownsHive)
+            {
+                registryHiveType?.Close();
+            }
             registryHiveType = null;
         }
 

@@ -62,6 +62,8 @@ namespace APIConnector
         { }
         public UserLogInfo(UserLogInfo userLogInfo)
         {
+            tenant_id = userLogInfo.tenant_id;
+            version = userLogInfo.version;
             user_id = userLogInfo.user_id;
             user_name = userLogInfo.user_name;
             system_name = userLogInfo.system_name;
