@@ -114,6 +114,72 @@ namespace Program.Tests
             }
         }
     
+        private static JObject SmartctlDisk(string model, string serial)
+        {
+            var disk = new JObject
+            {
+                ["model_name"] = model,
+                ["ata_smart_attributes"] = new JObject { ["table"] = new JArray(new JObject { ["name"] = "Reallocated_Sector_Ct", ["raw"] = new JObject { ["value"] = 1, ["string"] = "1" } }) }
+            };
+            if (serial != null) disk["serial_number"] = serial;
+            return disk;
+        }
+
+        private static void WriteDisks(params JObject[] disks)
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, new JObject { ["root\\cimv2"] = new JObject { ["Win32_DiskDrive"] = new JArray(disks) } }.ToString());
+            Environment.SetEnvironmentVariable("WMI_DATA_FILE", file);
+        }
+
+        [Fact]
+        public void SmartctlPass_GivesTwinModelsTheirOwnIdsAndLeavesOutDevicesWithoutSerial()
+        {
+            TestEnv.ResetAgentKey();
+            string smartctl = Path.GetTempFileName();
+            File.WriteAllText(smartctl, new JObject
+            {
+                ["/dev/sda"] = SmartctlDisk("Twin", "SN-A"), ["/dev/sdb"] = SmartctlDisk("Twin", "SN-B"), ["/dev/sdc"] = SmartctlDisk("Card", null)
+            }.ToString());
+            Environment.SetEnvironmentVariable("SMARTCTL_DATA_FILE", smartctl);
+            WriteDisks(new JObject { ["DeviceID"] = @"\\.\PHYSICALDRIVE2", ["Model"] = "Card", ["SerialNumber"] = JValue.CreateNull() },
+                       new JObject { ["DeviceID"] = Disk, ["Model"] = "Twin", ["SerialNumber"] = "SN-A" },
+                       new JObject { ["DeviceID"] = @"\\.\PHYSICALDRIVE1", ["Model"] = "Twin", ["SerialNumber"] = "SN-B" });
+            string smartFile = Path.Combine(TestEnv.CommonFolder(), global::PCAgent.Utility.GetSmartHDDJsonFilename());
+            File.Delete(smartFile);
+            try
+            {
+                Run("PCAgent.ProcessController", "LogHddInformation");
+
+                var data = NuGetJsonConverter.DeserializeJsonfile<PcAgentServiceData>(smartFile);
+                Assert.Equal(new[] { Disk, @"\\.\PHYSICALDRIVE1" }, data.smartData.Select(d => d.device_id));
+            }
+            finally
+            {
+                File.Delete(smartFile);
+                foreach (string device in new[] { "devsdb.json", "devsdc.json" }) File.Delete(Path.Combine(TestEnv.CommonFolder(), device));
+            }
+        }
+
+        [Fact]
+        public void HddReader_StoresNoRecordForAnNvmeDriveItCouldNotRead()
+        {
+            TestEnv.ResetAgentKey();
+            WriteDisks(new JObject { ["DeviceID"] = Disk, ["Model"] = "TestDisk NVMe", ["SerialNumber"] = "SN9", ["PNPDeviceID"] = @"SCSI\DISK&VEN_NVME&PROD_TEST\4&1" });
+            string smartFile = Path.Combine(TestEnv.CommonFolder(), global::PCAgent.Utility.GetSmartHDDJsonFilename());
+            File.Delete(smartFile);
+            try
+            {
+                Run("PCAgent.PCHddClientController", "LogHddInformation");
+
+                Assert.Empty(NuGetJsonConverter.DeserializeJsonfile<PcAgentServiceData>(smartFile).smartData);
+            }
+            finally
+            {
+                File.Delete(smartFile);
+            }
+        }
+
         [Fact]
         public void PollingLogger_AppendsTheCurrentMinute()
         {

@@ -72,5 +72,39 @@ namespace Program.Tests
                 Registry.LocalMachine.DeleteSubKeyTree(HttpClientUtility.GetCurrentUserRegPath(), false);
             }
         }
+
+        [Fact]
+        public void PrintLogPass_StopsAtADayItCannotReadAndKeepsThatDayForTheNextRun()
+        {
+            TestEnv.ResetAgentKey();
+            DateTime threeDaysAgo = DateTime.Now.AddDays(-3);
+            using (var service = new PCAgentIDService(Registry.LocalMachine, HttpClientUtility.GetCurrentUserRegPath()))
+            {
+                service.SetValue(PCAgentIDType.printcountlogs_read.ToString(), NuGetJsonConverter.SerializeStatusJson(new PostMessageUpdated { LoggedTime = threeDaysAgo }));
+            }
+            string events = Path.GetTempFileName();
+            // Two days ago holds a job event without its printer properties; yesterday is fine.
+            new XElement("Events", new[] { Event(842, DateTime.UtcNow.Date.AddDays(-2).AddHours(10), 21, "PrintJobDiag", ("JobId", 21)) }
+                                   .Concat(Job(22, DateTime.UtcNow.Date.AddDays(-1).AddHours(10), "Office Printer", 1, 1, 2))).Save(events);
+            Environment.SetEnvironmentVariable("EVENTLOG_DATA", events);
+            string file = Path.Combine(TestEnv.CommonFolder(), $"PRINTCOUNTLOGData_{DateTime.Now.AddDays(-1):yyyyMMdd}.json");
+            File.Delete(file);
+            try
+            {
+                PCAgentTests.Run("PCAgent.PcPrintLogScheduler", "StartScheduler");
+
+                Assert.False(File.Exists(file));
+                using (var service = new PCAgentIDService(Registry.LocalMachine, HttpClientUtility.GetCurrentUserRegPath()))
+                {
+                    var read = service.GetValue(PCAgentIDType.printcountlogs_read.ToString()).ToString().DeserializeJsonstring<PostMessageUpdated>();
+                    Assert.Equal(threeDaysAgo.Date, read.LoggedTime.Date);
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+                Registry.LocalMachine.DeleteSubKeyTree(HttpClientUtility.GetCurrentUserRegPath(), false);
+            }
+        }
     }
 }

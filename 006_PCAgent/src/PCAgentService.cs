@@ -35,7 +35,8 @@ namespace PCAgent
             }
             catch (System.Exception ex)
             {
-
+                // Rethrown so the service reports the failed start instead of running idle.
+                throw;
             }
         }
 
@@ -75,7 +76,8 @@ namespace PCAgent
             }
             catch (System.Exception ex)
             {
-
+                // Rethrown so the failure is reported for the session change.
+                throw;
             }
         }
 

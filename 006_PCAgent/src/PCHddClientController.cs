@@ -292,8 +292,8 @@ namespace PCAgent
                         {
                             //Logic change for NVMe
                             PCAgent.ACSandNVMeApplication.SsdSmartHddReader nVMeValue = new PCAgent.ACSandNVMeApplication.SsdSmartHddReader();
-                            // A failed read still adds an empty dictionary, which gives a record
-                            // with no device id.
+                            // A failed read adds nothing, so the drive stays missing and is read
+                            // again on the next run.
                             lstattributeData = new Dictionary<string, object>();
                             if (nVMeValue.ReadSmartData(drive["DeviceID"].ToString().Trim()))
                             {
@@ -301,8 +301,8 @@ namespace PCAgent
                                 lstattributeData.Add("deviceid", drive["DeviceID"].ToString().Trim());
                                 SetHddValues(lstattributeData, "temperature", nVMeValue.Temperature);
                                 SetHddValues(lstattributeData, "poweronhourspoh", nVMeValue.PowerOnHours);
+                                lstModelAttrDataHDD.Add(lstattributeData);
                             }
-                            lstModelAttrDataHDD.Add(lstattributeData);
                             continue;
                         }
                         {

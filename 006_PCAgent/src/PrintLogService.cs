@@ -109,7 +109,7 @@ namespace PCAgent
                 string query = "*[System[(EventID = 842)]] and (*[System[TimeCreated[@SystemTime >= '" + printlogDate + "']]] and *[System[TimeCreated[@SystemTime <= '" + toprintlogDate + "']]])"; // The query.
 
                 // Open the Event Log Reader.
-                EventLogReader evtLogReader = new EventLogReader(new EventLogQuery(queryPath, pathType, query));
+                using EventLogReader evtLogReader = new EventLogReader(new EventLogQuery(queryPath, pathType, query));
                 EventRecord evtRecord = null;
 
                 int total_jobpage_count = 0;
@@ -147,7 +147,7 @@ namespace PCAgent
                     printLogData.printer_driver_name = evtRecord.Properties[3].Value.ToString();
 
 
-                    EventLogReader eventLogReader = new EventLogReader(new EventLogQuery("Microsoft-Windows-PrintService/Operational", PathType.LogName, "*[System[(EventID = 805)]] and *[UserData[RenderJobDiag[(JobId = " + JobId + ")]]] and *[System/Execution/@ProcessID = " + processid + "] and *[System/Execution/@ThreadID = " + threadid + "] "));
+                    using EventLogReader eventLogReader = new EventLogReader(new EventLogQuery("Microsoft-Windows-PrintService/Operational", PathType.LogName, "*[System[(EventID = 805)]] and *[UserData[RenderJobDiag[(JobId = " + JobId + ")]]] and *[System/Execution/@ProcessID = " + processid + "] and *[System/Execution/@ThreadID = " + threadid + "] "));
 
                     // Parse events.
                     EventRecord eventRecord = null;
@@ -213,7 +213,7 @@ namespace PCAgent
                         }
                     }
 
-                    EventLogReader osEvtLogReader = new EventLogReader(new EventLogQuery("Microsoft-Windows-PrintService/Operational", PathType.LogName, "*[System[(EventID = 307)]] and *[UserData[DocumentPrinted[(Param1 = " + JobId + ")]]] and *[System/Execution/@ProcessID = " + processid + "] and *[System/Execution/@ThreadID = " + threadid + "]"));
+                    using EventLogReader osEvtLogReader = new EventLogReader(new EventLogQuery("Microsoft-Windows-PrintService/Operational", PathType.LogName, "*[System[(EventID = 307)]] and *[UserData[DocumentPrinted[(Param1 = " + JobId + ")]]] and *[System/Execution/@ProcessID = " + processid + "] and *[System/Execution/@ThreadID = " + threadid + "]"));
 
                     // Parse events.
                     EventRecord osEventRecord = null;
@@ -294,7 +294,8 @@ namespace PCAgent
             }
             catch (Exception ex)
             {
-
+                // Rethrown so the caller stops before later days and this day is read again.
+                throw;
             }
         }
     }

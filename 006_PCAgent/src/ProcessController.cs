@@ -132,8 +132,13 @@ namespace PCAgent
                     }
                 }
 
-                // Throws when serial_number or model_name is missing. The outer catch then drops
-                // the whole SMART result, including the registry fields below.
+                // A device without serial_number or model_name cannot be identified and is left
+                // out.
+                if (!key_value.ContainsKey(Constants.serial_number) || !key_value.ContainsKey(Constants.model_name))
+                {
+                    index++;
+                    continue;
+                }
                 var deviceId = GetDeviceId(key_value[Constants.serial_number], key_value[Constants.model_name]);
 
                 // Devices that resolve to the same id are recorded only once, and the first one is
@@ -290,19 +295,24 @@ namespace PCAgent
         }
 
         /// <summary>
-        /// Falls back to the serial number when no Win32_DiskDrive row matches. The match is on the
-        /// serial number or the model, so two identical models map to the first drive listed.
+        /// Falls back to the serial number when no Win32_DiskDrive row matches. A row with the same
+        /// serial number wins; otherwise the first row with the same model is used.
         /// </summary>
         private string GetDeviceId(string serialNumber, string modelName = "")
         {
             string deviceId = serialNumber;
-            var wmiQuery = new ManagementObjectSearcher("SELECT * FROM Win32_DiskDrive");
-            foreach (ManagementObject row in wmiQuery.Get())
+            using var wmiQuery = new ManagementObjectSearcher("SELECT * FROM Win32_DiskDrive");
+            using var rows = wmiQuery.Get();
+            foreach (ManagementObject row in rows)
             {
-                if (row["SerialNumber"].ToString().Trim().Equals(serialNumber) || row["Model"].ToString().Trim().Equals(modelName))
+                if (row["SerialNumber"]?.ToString().Trim().Equals(serialNumber) == true)
                 {
                     deviceId = row["DeviceID"].ToString().Trim();
                     break;
+                }
+                if (deviceId == serialNumber && row["Model"].ToString().Trim().Equals(modelName))
+                {
+                    deviceId = row["DeviceID"].ToString().Trim();
                 }
             }
             return deviceId;
