@@ -1,13 +1,17 @@
 using APIConnector;
 using APIConnector.Model;
 using Newtonsoft.Json.Linq;
+using PCInformation;
+using PCInformation.implementations;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 using ZalviRo;
+using ZalviRo.Implementations;
 
 namespace Program.Tests
 {
@@ -123,6 +127,36 @@ namespace Program.Tests
             {
                 agent.Dispose();
                 File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public async Task Posters_AnswerDoneWhenTheStoredMarkIsTheLastRecord()
+        {
+            TestEnv.ResetAgentKey();
+            DateTime yesterday = DateTime.Now.Date.AddDays(-1);
+            string display = Path.Combine(TestEnv.CommonFolder(), $"DISPLAYData_{yesterday:yyyyMMdd}.json");
+            string print = Path.Combine(TestEnv.CommonFolder(), $"PRINTCOUNTLOGData_{yesterday:yyyyMMdd}.json");
+            string session = HttpClientUtility.GetSessionloggerpath(-1);
+            File.WriteAllText(display, Concatenated(new[] { new DisplayInfoModel { display_name = "A", operating_time_start = yesterday.AddHours(9), operating_time_end = yesterday.AddHours(10) } }));
+            File.WriteAllText(print, Concatenated(new[] { new PrintcountInfoModel { print_time = yesterday.AddHours(9) } }));
+            File.WriteAllText(session, Concatenated(new[]
+            {
+                new LogData { user_id = "u", type = "Logon", log_time = yesterday.AddHours(9) },
+                new LogData { user_id = "u", type = "Logoff", log_time = yesterday.AddHours(18) }
+            }));
+            TestEnv.SetMark(PCAgentIDType.displaylog_updated, yesterday.AddHours(10));
+            TestEnv.SetMark(PCAgentIDType.printcountlog_updated, yesterday.AddHours(9));
+            TestEnv.SetMark(PCAgentIDType.sessionchange_updated, yesterday.AddHours(18));
+            try
+            {
+                Assert.Equal(200, (await new PCDisplayPostAync(new DisplayItemsInfo(), false).PostAsync()).StatusCode);
+                Assert.Equal(200, (await new PCPrintcountPostAsync(new PrintCountItemsInfo(), false).PostAsync()).StatusCode);
+                Assert.Equal(200, (await new PCSessionChangePostAsync(new SessionLogCompute(), false).PostAsync()).StatusCode);
+            }
+            finally
+            {
+                foreach (string file in new[] { display, print, session }) File.Delete(file);
             }
         }
     }

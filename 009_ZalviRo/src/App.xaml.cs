@@ -35,9 +35,7 @@ namespace ZalviRo
                 // failures here are ignored.
                 if (HttpClientUtility.IsServiceModeConfExists())
                 {
-                    // The FileStream returned by File.Create is not closed, so the file stays open
-                    // while this process runs.
-                    File.Create(HttpClientUtility.GetServiceModeCommonLocation());
+                    File.Create(HttpClientUtility.GetServiceModeCommonLocation()).Dispose();
                 }
                 else
                 {

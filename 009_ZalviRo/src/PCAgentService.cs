@@ -13,7 +13,7 @@ namespace ZalviRo
     public class PCAgentService  : Control
     {
 
-        [DllImport("WtsApi32.dll")]
+        [DllImport("WtsApi32.dll", SetLastError = true)]
         private static extern bool WTSRegisterSessionNotification(IntPtr hWnd, [MarshalAs(UnmanagedType.U4)] int dwFlags);
 
         [DllImport("WtsApi32.dll")]
@@ -34,7 +34,7 @@ namespace ZalviRo
             // separate CreateControl call.
             if (!WTSRegisterSessionNotification(Handle, NOTIFY_FOR_THIS_SESSION))
             {
-                Marshal.ThrowExceptionForHR(Marshal.GetLastWin32Error());
+                Marshal.ThrowExceptionForHR(Marshal.GetHRForLastWin32Error());
             }
         }
 
@@ -75,7 +75,7 @@ namespace ZalviRo
                 {
                     Agent.GetInstance().UploadUserLogStatus(WTS.Logon.ToString(), WTS.Logon.ToString());
                 }
-                else if (param == WTS_SESSION_LOGOFF)
+                else if (param == (int)WTS.Logoff)
                 {
                     Agent.GetInstance().UploadUserLogStatus(WTS.Logoff.ToString(), WTS.Logoff.ToString());
                 }

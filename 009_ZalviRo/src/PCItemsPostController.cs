@@ -130,6 +130,8 @@ namespace ZalviRo
             }
             catch (Exception)
             {
+                // A failed or missing response ends the cycle, so the caller is not left waiting.
+                StopProcess();
             }
         }
 
@@ -154,8 +156,7 @@ namespace ZalviRo
             if (pcStatusTimer != null)
             {
                 pcStatusTimer.Elapsed -= PcStatusTimer_Elapsed;
-                // The timer is dropped without being stopped or disposed, so only the detached
-                // handler keeps a pending tick from posting.
+                pcStatusTimer.Dispose();
                 pcStatusTimer = null;
             }
             ClientProcessCompletedEvent = null;

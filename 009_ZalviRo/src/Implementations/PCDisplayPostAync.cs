@@ -45,7 +45,9 @@ namespace ZalviRo.Implementations
             try
             {
                 DisplayModel displaymodelData = GetPostDataObject() as DisplayModel;
-                PostModel returnValues = null;
+                // With every entry already posted the loop does not run and the file counts as
+                // done.
+                PostModel returnValues = new DisplayPostmodel(StatusCode, "", displaymodelData.loggedDate);
                 // An empty log is deleted and treated as an error so the controller does not post
                 // it.
                 if (displaymodelData.lstdilsplayinfo.Count == 0)
@@ -62,8 +64,9 @@ namespace ZalviRo.Implementations
                     displaymodelData.lstdilsplayinfo[dispIndex].agent_version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
                     returnValues = await httpClient.PostAsync<PostModel>(displaymodelData.lstdilsplayinfo[dispIndex]);
                     returnValues = new DisplayPostmodel(returnValues, displaymodelData.lstdilsplayinfo[dispIndex].operating_time_end);
-                    // Stops on the first error or 401, and the last response decides the outcome.
-                    if (ErrorCode == returnValues.StatusCode || 401 == returnValues.StatusCode) { break; }
+                    // Stops on the first response other than 200, and the last response decides the
+                    // outcome.
+                    if (StatusCode != returnValues.StatusCode) { break; }
                     // Progress is saved after each entry, so a later failure resumes after the
                     // last one that posted.
                     this.LogStatusCodeOKMessage(returnValues);
@@ -72,8 +75,10 @@ namespace ZalviRo.Implementations
                 {
                     DateTime returnTime = (returnValues as DisplayPostmodel).loggedTime;
                     (returnValues as DisplayPostmodel).loggedTime = new DateTime(returnTime.Year, returnTime.Month, returnTime.Day, 23, 59, 59);
+                    // Named only once every entry has posted, so a later run's per-entry saves
+                    // never delete a file that still holds unposted entries.
+                    displayfilename = displaymodelData.loggedFileName;
                 }
-                displayfilename = displaymodelData.loggedFileName;
                 return returnValues;
             }
             catch (Exception)

@@ -43,7 +43,8 @@ namespace ZalviRo.Implementations
             try
             {
                 Printcountmodel printcountmodelData = GetPostDataObject() as Printcountmodel;
-                PostModel response = null;
+                // With every record already sent the loop does not run and the file counts as done.
+                PostModel response = new DisplayPostmodel(StatusCode, "", printcountmodelData.loggedDate);
                 // An empty log is deleted and reported as 585, so no timestamp is stored for it.
                 if (printcountmodelData.lstprintinfo.Count == 0)
                 {
@@ -59,9 +60,9 @@ namespace ZalviRo.Implementations
                     printcountmodelData.lstprintinfo[dispIndex].pcagent_version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
                     response = await  httpClient.PostAsync<PostModel>(printcountmodelData.lstprintinfo[dispIndex]);
                     response = new DisplayPostmodel(response, printcountmodelData.lstprintinfo[dispIndex].print_time);
-                    // Stops at the first 585 or 401; earlier records have already had their
-                    // timestamp saved, so the next run resumes from the failed one.
-                    if (ErrorCode == response.StatusCode || 401 == response.StatusCode) break;
+                    // Stops at the first response other than 200; earlier records have already had
+                    // their timestamp saved, so the next run resumes from the failed one.
+                    if (StatusCode != response.StatusCode) break;
                     // The timestamp is saved after every successful record, not just at the end,
                     // so a crash mid-loop loses at most one record.
                     LogStatusCodeOKMessage(response);
@@ -72,10 +73,10 @@ namespace ZalviRo.Implementations
                 {
                     DateTime date = (response as DisplayPostmodel).loggedTime;
                     (response as DisplayPostmodel).loggedTime = new DateTime(date.Year, date.Month, date.Day, 23, 59, 59);
+                    // Named only after a full success, so a later run's per-record saves never
+                    // delete a file that still holds unsent records.
+                    printcountfilename = printcountmodelData.loggedFileName;
                 }
-                // Recorded after the loop, so the per-record saves above delete whatever file an
-                // earlier run left named here.
-                printcountfilename = printcountmodelData.loggedFileName;
                 return response;
             }
             catch (Exception)

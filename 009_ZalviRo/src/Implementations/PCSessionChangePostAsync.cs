@@ -32,7 +32,8 @@ namespace ZalviRo.Implementations
             try
             {
                 SessionModel sessionMdl = GetPostDataObject() as SessionModel;
-                PostModel response = null;
+                // With every record already sent the loop does not run and the day counts as done.
+                PostModel response = new DisplayPostmodel(StatusCode, "", sessionMdl.loggedDate);
                 // An empty log is still reported as 200 with 23:59:59 of the logged date, so the
                 // day is marked complete and not retried.
                 if (sessionMdl.lstloginoutInfo.Count == 0)
@@ -47,10 +48,11 @@ namespace ZalviRo.Implementations
                 for (int index = startingIndex; index < sessionMdl.lstloginoutInfo.Count; index++)
                 {
                     response = await httpClient.PostAsync<PostModel>(sessionMdl.lstloginoutInfo[index]);
+                    // Stops at the first response other than 200, before it carries the failed
+                    // record's time; records already sent have had their time saved by the call
+                    // below.
+                    if (StatusCode != response.StatusCode) break;
                     response = new DisplayPostmodel(response, sessionMdl.lstloginoutInfo[index].logged_out_time);
-                    // Stops at the first 585 or 401; records already sent have had their time
-                    // saved by the call below.
-                    if (ErrorCode == response.StatusCode || 401 == response.StatusCode) break;
                     LogStatusCodeOKMessage(response);
                 }
                 // A full success moves the time to 23:59:59 of the logged date, the "day complete"
@@ -77,8 +79,8 @@ namespace ZalviRo.Implementations
         }
         public override void LogStatusCodeErrorMessage(PostModel responseMdl)
         {
-            // Errors also store the response timestamp, so the next run resumes after the last
-            // record sent.
+            // Errors store a timestamp only when the response carries one; a failed record's
+            // response does not, so the next run resumes from it.
             LogStatusCodeOKMessage(responseMdl);
             IsScheduled = isActiveProcessing;
         }

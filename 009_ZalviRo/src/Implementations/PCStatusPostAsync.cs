@@ -95,11 +95,9 @@ namespace ZalviRo.Implementations
                     if (isMaxtrialExceed)
                     {
                         pcItemsModel.cpu_name = "No CPU info";
-                        // The indexer throws when the key "reg_cpu_name" is absent; the outer
-                        // catch then returns the model with "No CPU info" but without version and
-                        // ids.
-                        if(PcItems["reg_cpu_name"] != null && ("" != PcItems["reg_cpu_name"].ToString()))
-                            pcItemsModel.cpu_name = PcItems["reg_cpu_name"].ToString();
+                        // Without a "reg_cpu_name" entry the model keeps "No CPU info".
+                        if(PcItems.TryGetValue("reg_cpu_name", out object regCpuName) && regCpuName != null && ("" != regCpuName.ToString()))
+                            pcItemsModel.cpu_name = regCpuName.ToString();
                     }
                 }
 
