@@ -39,6 +39,7 @@ public partial class MainWindow : Window
     public bool m_bHM_Menu;
     public string m_strCSVFolder = "";
     public string m_strSettingsFolder = "";
+    private static XmlSerializer s_SettingsWriter;
     public int m_iMaxNumberVerificationFiles = 36000;
     public int m_iMaxNumberFolderList = 100;
     public SkyViewCOMLib.SkyViewControl m_pSky;
@@ -173,7 +174,8 @@ public partial class MainWindow : Window
         var overrides = new XmlAttributeOverrides();
         // Status is left out of the saved file because it is worked out again from the paths.
         overrides.Add(typeof(FolderListClass), "Status", new XmlAttributes { XmlIgnore = true });
-        var serializer = new XmlSerializer(typeof(Settings), overrides);
+        // A serializer built with overrides is not cached by the framework, so it is built once.
+        var serializer = s_SettingsWriter ??= new XmlSerializer(typeof(Settings), overrides);
         try
         {
             // The file is overwritten each time. Any write error is silently ignored, so settings

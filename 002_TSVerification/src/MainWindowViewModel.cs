@@ -46,10 +46,8 @@ public class MainWindowViewModel : INotifyPropertyChanged
         {
             string strFolderCheck;
             strFolderCheck = FolderList[i].Name.ToLower();
-            // The exact-match test runs before trailing backslashes are removed, so "c:\a" and
-            // "c:\a\" are both accepted, and each is then marked as the other's duplicate only if
-            // one is longer.
-            if (strFolderAdd == strFolderCheck)
+            // Trailing backslashes are ignored, so "c:\a" and "c:\a\" count as the same folder.
+            if (strFolderAdd.TrimEnd(new char[] { '\\' }) == strFolderCheck.TrimEnd(new char[] { '\\' }))
             {
                 b = true;
             }

@@ -513,7 +513,7 @@ namespace TSVerification
                 }
 
                 strName = '"' + strFilename + "\",\"" + strFolder + "\",";
-                sw.WriteLine(strName + ",エラー発生 または ファイルを開くことができません");
+                sw.WriteLine(strName + ",,,エラー発生 または ファイルを開くことができません");
                 return false;
             }
 
@@ -583,7 +583,7 @@ namespace TSVerification
                             // s1 and s2 are parallel arrays. Entry j of s1 is the label written
                             // for timestamp status s2[j], so both must keep the same length and
                             // order.
-                            string[] s1 = { "無効または不明", "有効", "無効または不明", "無効または不明", "無効または不明", "無効または不明", "無効または不明", "編集", "有効", "編集", "無効または不明", "無効または不明", "無効または不明", };
+                            string[] s1 = { "無効または不明", "有効", "無効または不明", "無効または不明", "無効または不明", "無効または不明", "無効または不明", "編集", "無効または不明", "編集", "無効または不明", "無効または不明", "無効または不明", };
                             Int16[] s2 = {
                                     (int)svTimestampStatus.SVTS_UNKNOWN,
                                     (int)svTimestampStatus.SVTS_VALID,
