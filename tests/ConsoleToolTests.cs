@@ -107,6 +107,10 @@ namespace Program.Tests
             Assert.False(valid(new[] { "-params" }));
             Assert.False(valid(new[] { "-params", "a", "b", "c", "d" }));
             Assert.Contains("not correct", RunMain(typeof(ServiceControllerApp.ServiceAgent).Assembly, "-restart"));
+
+            // The registered PCAgent.exe is not there, so the service never reaches Running.
+            Assert.Contains("Error :", RunMain(typeof(ServiceControllerApp.ServiceAgent).Assembly, "-start"));
+            Environment.ExitCode = 0;
         }
     }
 }

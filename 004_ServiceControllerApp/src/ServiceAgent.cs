@@ -10,6 +10,11 @@ namespace ServiceControllerApp
     public class ServiceAgent : System.IDisposable
     {    
         private System.ServiceProcess.ServiceController serviceCtlr;
+        /// <summary>
+        /// How long a start or stop is waited for: the service control manager's own default
+        /// timeout for a service to answer.
+        /// </summary>
+        private static readonly TimeSpan statusTimeout = TimeSpan.FromSeconds(30);
 
         /// <summary>
         /// Constructor.
@@ -29,15 +34,18 @@ namespace ServiceControllerApp
         {
             try
             {                
+                // A stop still in progress is waited out first, since a service can only be
+                // started once it is Stopped.
+                serviceCtlr.WaitForStatus(ServiceControllerStatus.Stopped, statusTimeout);
                 serviceCtlr.Start();
-                // This waits with no timeout, so the console blocks until the service reports
-                // Running.
-                serviceCtlr.WaitForStatus(ServiceControllerStatus.Running);
+                // A service that does not reach Running in time ends the wait with an error.
+                serviceCtlr.WaitForStatus(ServiceControllerStatus.Running, statusTimeout);
                 System.Console.WriteLine($"{serviceCtlr.ServiceName} - service started successfully");
             }
-            catch (System.InvalidOperationException ex)
+            catch (System.SystemException ex)
             {
-                System.Console.WriteLine($"Error : {ex.StackTrace}");
+                System.Console.WriteLine($"Error : {ex.Message}\n{ex.StackTrace}");
+                Environment.ExitCode = 1;
             }
         }
 
@@ -48,15 +56,17 @@ namespace ServiceControllerApp
         {
             try
             {                
+                serviceCtlr.WaitForStatus(ServiceControllerStatus.Stopped, statusTimeout);
                 serviceCtlr.Start(args);
                 // The arguments are passed to the service's start call; the wait and error
                 // handling are the same as for a plain start.
-                serviceCtlr.WaitForStatus(ServiceControllerStatus.Running);
+                serviceCtlr.WaitForStatus(ServiceControllerStatus.Running, statusTimeout);
                 System.Console.WriteLine($"{serviceCtlr.ServiceName} - service started successfully");
             }
-            catch (System.InvalidOperationException ex)
+            catch (System.SystemException ex)
             {
-                System.Console.WriteLine($"Error : {ex.StackTrace}");
+                System.Console.WriteLine($"Error : {ex.Message}\n{ex.StackTrace}");
+                Environment.ExitCode = 1;
             }
         }
 
@@ -73,9 +83,10 @@ namespace ServiceControllerApp
                 serviceCtlr.WaitForStatus(ServiceControllerStatus.Stopped);
                 System.Console.WriteLine($"{serviceCtlr.ServiceName} - service stopped successfully");
             }
-            catch (System.InvalidOperationException ex)
+            catch (System.SystemException ex)
             {
-                System.Console.WriteLine($"Error : {ex.StackTrace}");
+                System.Console.WriteLine($"Error : {ex.Message}\n{ex.StackTrace}");
+                Environment.ExitCode = 1;
             }
         }
 

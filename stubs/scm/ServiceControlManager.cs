@@ -103,6 +103,19 @@ namespace System.ServiceProcess
             }
         }
 
+        public void WaitForStatus(ServiceControllerStatus desiredStatus, TimeSpan timeout)
+        {
+            DateTime end = DateTime.Now + timeout;
+            while (Status != desiredStatus)
+            {
+                if (DateTime.Now >= end)
+                {
+                    throw new TimeoutException("Time out has expired and the operation has not been completed.");
+                }
+                Threading.Thread.Sleep(200);
+            }
+        }
+
         public void Dispose()
         {
         }
