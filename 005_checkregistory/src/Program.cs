@@ -125,8 +125,8 @@ namespace checkregistory
             {
                 // The per-user key takes precedence over the machine-wide key. GetValue("") reads
                 // the key's default value, which holds the launch command.
-                RegistryKey registryKeyCU = Registry.CurrentUser.OpenSubKey(teleoffice);
-                RegistryKey registryKeyLM = Registry.LocalMachine.OpenSubKey(teleoffice);
+                using RegistryKey registryKeyCU = Registry.CurrentUser.OpenSubKey(teleoffice);
+                using RegistryKey registryKeyLM = Registry.LocalMachine.OpenSubKey(teleoffice);
                 if (registryKeyCU != null)
                 {
                     return (String)registryKeyCU.GetValue("");
@@ -212,9 +212,9 @@ namespace checkregistory
         /// <returns></returns>
         static string get_MACAddress() {
             // Takes the first interface that is up, in enumeration order. PhysicalAddress.ToString
-            // gives uppercase hex with no separators, e.g. "001A2B3C4D5E".
+            // gives uppercase hex with no separators, e.g. "001A2B3C4D5E"; with none up it is empty.
             return NetworkInterface.GetAllNetworkInterfaces()
-                .Where(nic => nic.OperationalStatus == OperationalStatus.Up).Select(nic => nic.GetPhysicalAddress().ToString()).FirstOrDefault().ToString();
+                .Where(nic => nic.OperationalStatus == OperationalStatus.Up).Select(nic => nic.GetPhysicalAddress().ToString()).FirstOrDefault() ?? "";
         }
     }
 
