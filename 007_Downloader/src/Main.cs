@@ -197,8 +197,6 @@ namespace Downloader
                 {
                     gr.DrawString(percent.ToString() + "%", SystemFonts.DefaultFont, Brushes.Black, new PointF(progressBar.Width / 2 - gr.MeasureString(percent.ToString() + "%", SystemFonts.DefaultFont).Width / 2, progressBar.Height / 2 - gr.MeasureString(percent.ToString() + "%", SystemFonts.DefaultFont).Height / 2));
                 }
-
-                Thread.Sleep(1500);
             }));
         }
 
@@ -466,7 +464,8 @@ namespace Downloader
                     {
                         m_noresponse = false;
                     }
-                    else if (fileSize != totalBytes)  
+                    // Without a length from HEAD only an empty file counts as no response.
+                    else if (fileSize == 0 || (totalBytes != 0 && fileSize != totalBytes))
                     {
                         m_noresponse = true;
                         return "";
