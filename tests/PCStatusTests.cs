@@ -117,6 +117,20 @@ namespace Program.Tests
         }
 
         [Fact]
+        public async Task GetPCItems_ReadsTheSmartFileWrittenWhileItWaits()
+        {
+            TestEnv.ResetAgentKey();
+            WriteStatusData("Test CPU");
+            File.Delete(HddFile);
+            Task writer = Task.Delay(2000).ContinueWith(_ => File.WriteAllText(HddFile, NuGetJsonConverter.SerializeStatusJson(new PcAgentServiceData { auto_update_options = "4" })));
+
+            var items = (Dictionary<string, object>)new PCItemsInfo().GetPCItems();
+
+            await writer;
+            Assert.Equal("4", items["auto_update_options"]);
+        }
+
+        [Fact]
         public async Task PCStatus_PostsTheSnapshotWithCpuAndMachineValues()
         {
             int before = TestEnv.ResetAgentKey();
