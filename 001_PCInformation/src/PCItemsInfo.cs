@@ -132,11 +132,12 @@ namespace PCInformation
                 }
 
                 // The remaining keys take the defaults of a new PcAgentServiceData.
+                var defaults = new PcAgentServiceData();
                 foreach (var key in new[] { "auto_admin_logon", "auto_username_avail", "auto_password_avail", "installer_version" })
                 {
                     if (!itemsvaluelist.Keys.Contains(key))
                     {
-                        itemsvaluelist.Add(key, typeof(PcAgentServiceData).GetProperty(key).GetValue(new PcAgentServiceData()));
+                        itemsvaluelist.Add(key, typeof(PcAgentServiceData).GetProperty(key).GetValue(defaults));
                     }
                 }
             }
