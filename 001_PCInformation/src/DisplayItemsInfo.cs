@@ -10,7 +10,7 @@ namespace PCInformation
     public class DisplayItemsInfo : IPCItemsInfo
     {
         private IPCStatusInfo statusInfo;
-        private DateTime loggedDate = DateTime.Now ;
+        private DateTime loggedDate = DateTime.Now;
         private string displayFilename = string.Empty;
 
         #region -- Constructor --
@@ -91,7 +91,7 @@ namespace PCInformation
 
         private HDDValidationState GetDisplayValidateState(DateTime loggedTime)
         {
-            HDDValidationState downloadStatus = HDDValidationState.IsValid;
+            HDDValidationState validationState = HDDValidationState.IsValid;
             try
             {
                 displayFilename = this.GetDisplayfile(loggedTime);
@@ -109,11 +109,11 @@ namespace PCInformation
                 // the state not valid so no records are read.
                 NuGetJsonConverter.DeserializeJsonfile<List<DisplayInfoModel>>(displayFilename, true);
             }
-            catch (Exception )
+            catch (Exception)
             {
-                downloadStatus = HDDValidationState.NotValid;
+                validationState = HDDValidationState.NotValid;
             }
-            return downloadStatus;
+            return validationState;
         }
 
         private string GetDisplayfile(DateTime loggedTime)
@@ -156,12 +156,12 @@ namespace PCInformation
 
         private PostMessageUpdated GetLogStatus()
         {
-            PostMessageUpdated postMessageUpdated = null ;
-            string[] timeStass = "23:59:59".Split(':');
-            DateTime standByDateTime = new DateTime(System.DateTime.Now.Year, System.DateTime.Now.Month, System.DateTime.Now.Day, int.Parse(timeStass[0]), int.Parse(timeStass[1]), int.Parse(timeStass[2]));
+            PostMessageUpdated postMessageUpdated = null;
+            string[] timeParts = "23:59:59".Split(':');
+            DateTime standByDateTime = new DateTime(System.DateTime.Now.Year, System.DateTime.Now.Month, System.DateTime.Now.Day, int.Parse(timeParts[0]), int.Parse(timeParts[1]), int.Parse(timeParts[2]));
             using (PCAgentIDService r = new PCAgentIDService(Microsoft.Win32.Registry.CurrentUser, HttpClientUtility.GetCurrentUserRegPath()))
             {
-                postMessageUpdated = NuGetJsonConverter.DeserializeJsonstring<PostMessageUpdated>(r.GetValue(PCAgentIDType.displaylog_updated.ToString()).ToString().ToString());
+                postMessageUpdated = NuGetJsonConverter.DeserializeJsonstring<PostMessageUpdated>(r.GetValue(PCAgentIDType.displaylog_updated.ToString()).ToString());
                 if (null == postMessageUpdated)
                 {
                     postMessageUpdated = new PostMessageUpdated();

@@ -154,12 +154,12 @@ namespace PCInformation
                 using (ManagementObjectSearcher wmiData = new ManagementObjectSearcher(@"\\" + System.Environment.MachineName + @"\root\SecurityCenter2",
                     "SELECT * FROM AntivirusProduct"))
                 {
-                    var _SecurityInfos = new List<SecurityInfo>();
+                    var securityInfos = new List<SecurityInfo>();
                     foreach (ManagementObject virusChecker in wmiData.Get())
                     {
                         try
                         {
-                            _SecurityInfos.Add(new SecurityInfo
+                            securityInfos.Add(new SecurityInfo
                             {
                                 name = virusChecker["displayName"].ToString(),
                                 enabled = IsSecuritySystemEnabled(Convert.ToInt32(virusChecker["productState"]))
@@ -169,7 +169,7 @@ namespace PCInformation
                         {
                         }
                     }
-                    itemsvaluelist.Add("anti_virus_software", _SecurityInfos);
+                    itemsvaluelist.Add("anti_virus_software", securityInfos);
                 }
             }
             catch (Exception)
@@ -207,26 +207,26 @@ namespace PCInformation
                 using (ManagementObjectSearcher wmiData = new ManagementObjectSearcher(@"\\" + System.Environment.MachineName + @"\root\SecurityCenter2",
                    "SELECT * FROM FirewallProduct"))
                 {
-                    var _SecurityInfos = new List<SecurityInfo>();
-                    _SecurityInfos.Add(GetWindowsFirewallInformation());
-                    foreach (ManagementObject virusChecker in wmiData.Get())
+                    var securityInfos = new List<SecurityInfo>();
+                    securityInfos.Add(GetWindowsFirewallInformation());
+                    foreach (ManagementObject firewall in wmiData.Get())
                     {
                         try
                         {
-                            _SecurityInfos.Add(new SecurityInfo
+                            securityInfos.Add(new SecurityInfo
                             {
-                                name = virusChecker["displayName"].ToString(),
-                                enabled = IsSecuritySystemEnabled(Convert.ToInt32(virusChecker["productState"]))
+                                name = firewall["displayName"].ToString(),
+                                enabled = IsSecuritySystemEnabled(Convert.ToInt32(firewall["productState"]))
                             });
                         }
                         catch
                         {
                         }
                     }
-                    itemsvaluelist.Add("firewall_software", _SecurityInfos);
+                    itemsvaluelist.Add("firewall_software", securityInfos);
                     // The firewall counts as on when at least one listed product is enabled.
-                    var firewallContains = _SecurityInfos.FindAll(firewallObj => !firewallObj.enabled);
-                    itemsvaluelist.Add("is_firewall_on", firewallContains.Count < _SecurityInfos.Count);
+                    var firewallContains = securityInfos.FindAll(firewallObj => !firewallObj.enabled);
+                    itemsvaluelist.Add("is_firewall_on", firewallContains.Count < securityInfos.Count);
                 }
             }
             catch (Exception)
@@ -263,16 +263,16 @@ namespace PCInformation
         /// </summary>
         private DateTime GetValidDateTime(object dateTimeObj)
         {
-            DateTime datetimMin = new DateTime(1960, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            DateTime dateTimeMin = new DateTime(1960, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             if (dateTimeObj == null)
             {
-                return datetimMin;
+                return dateTimeMin;
             }
 
             DateTime validDateTime = new DateTime(((DateTime)dateTimeObj).Ticks, DateTimeKind.Utc);
-            if (validDateTime < datetimMin)
+            if (validDateTime < dateTimeMin)
             {
-                validDateTime = datetimMin;
+                validDateTime = dateTimeMin;
             }
 
             return validDateTime;
@@ -282,7 +282,7 @@ namespace PCInformation
         /// Returns "drive_letter" as a List of letters without the colon, such as "C". If no disk
         /// model matches the list stays empty.
         /// </summary>
-        private Dictionary<string, Object> GetDriveList(string devicenmae)
+        private Dictionary<string, Object> GetDriveList(string deviceName)
         {
             var parms = new Dictionary<string, Object>();
             parms.Add("drive_letter", new List<string>());
@@ -295,7 +295,7 @@ namespace PCInformation
                     try
                     {
                         // Matches on model name, so only the first disk with that model is used.
-                        if (!hdd.Properties["Model"].Value.ToString().Equals(devicenmae))
+                        if (!hdd.Properties["Model"].Value.ToString().Equals(deviceName))
                         {
                             continue;
                         }

@@ -21,13 +21,13 @@ namespace PCInformation
 
         public object GetPCItems()
         {
-            PostMessageUpdated pstUpdate = GetLogStatus();
-            return new Printcountmodel(ReadDisplayData(pstUpdate.LoggedTime), printcountFilename, loggedDate);
+            PostMessageUpdated postMessage = GetLogStatus();
+            return new Printcountmodel(ReadPrintcountData(postMessage.LoggedTime), printcountFilename, loggedDate);
         }
 
-        private List<PrintcountInfoModel> ReadDisplayData(DateTime loggedTime)
+        private List<PrintcountInfoModel> ReadPrintcountData(DateTime loggedTime)
         {
-            var validate = GetDisplayValidateState(loggedTime);
+            var validate = GetPrintcountValidateState(loggedTime);
             var printcount = new List<PrintcountInfoModel>();
             try
             {
@@ -45,9 +45,9 @@ namespace PCInformation
             return printcount;
         }
 
-        private HDDValidationState GetDisplayValidateState(DateTime loggedTime)
+        private HDDValidationState GetPrintcountValidateState(DateTime loggedTime)
         {
-            HDDValidationState retryMode = HDDValidationState.IsValid;
+            HDDValidationState validationState = HDDValidationState.IsValid;
 
             try
             {
@@ -67,9 +67,9 @@ namespace PCInformation
             }
             catch (Exception)
             {
-                retryMode = HDDValidationState.NotValid;
+                validationState = HDDValidationState.NotValid;
             }
-            return retryMode;
+            return validationState;
         }
 
         /// <summary>
@@ -79,18 +79,16 @@ namespace PCInformation
         /// </summary>
         private string GetPrintcountfile(DateTime loggedTime)
         {
-            string printcountFilepath = string.Empty;
-
             var filedata = HttpClientUtility.GetPrintcountFilepath();
             if (default(DateTime) == loggedTime)
             {
                 return filedata[0];
             }
 
-            var prntCntFname = string.Format("{0}{1}{2:00}{3:00}.json",
+            var dayFileName = string.Format("{0}{1}{2:00}{3:00}.json",
                 HttpClientUtility.GetprintcountDataFilePrefix(), loggedTime.Year, loggedTime.Month, loggedTime.Day);
 
-            if (!filedata.Contains(Path.Combine(HttpClientUtility.GetCommonLocationPath(), prntCntFname)))
+            if (!filedata.Contains(Path.Combine(HttpClientUtility.GetCommonLocationPath(), dayFileName)))
             {
                 loggedTime = loggedTime.AddDays(1);
                 if (loggedTime < DateTime.Now)
@@ -104,35 +102,34 @@ namespace PCInformation
                 }
             }
 
-            printcountFilepath = Path.Combine(HttpClientUtility.GetCommonLocationPath(), prntCntFname);
-            return printcountFilepath;
+            return Path.Combine(HttpClientUtility.GetCommonLocationPath(), dayFileName);
         }
 
         private PostMessageUpdated GetLogStatus()
         {
-            PostMessageUpdated pstMsgUpdts = null;
-            string[] dayTime = "23:59:59".ToString().Split(':');
-            DateTime logDateTime = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, int.Parse(dayTime[0]), int.Parse(dayTime[1]), int.Parse(dayTime[2])); ;
+            PostMessageUpdated postMessageUpdated = null;
+            string[] timeParts = "23:59:59".Split(':');
+            DateTime logDateTime = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, int.Parse(timeParts[0]), int.Parse(timeParts[1]), int.Parse(timeParts[2]));
 
-            using (PCAgentIDService pcAgtIdt = new PCAgentIDService(Microsoft.Win32.Registry.CurrentUser,
+            using (PCAgentIDService idService = new PCAgentIDService(Microsoft.Win32.Registry.CurrentUser,
                 HttpClientUtility.GetCurrentUserRegPath()))
             {
-                pstMsgUpdts = NuGetJsonConverter.DeserializeJsonstring<PostMessageUpdated>(pcAgtIdt.GetValue(PCAgentIDType.printcountlog_updated.ToString()).ToString().ToString());
-                if (null == pstMsgUpdts)
+                postMessageUpdated = NuGetJsonConverter.DeserializeJsonstring<PostMessageUpdated>(idService.GetValue(PCAgentIDType.printcountlog_updated.ToString()).ToString());
+                if (null == postMessageUpdated)
                 {
-                    pstMsgUpdts = new PostMessageUpdated();
+                    postMessageUpdated = new PostMessageUpdated();
                 }
             }
 
             // A stored time of 23:59:59 means that whole day has been sent, so the search starts
             // on the next day.
-            if (default(DateTime) != pstMsgUpdts.LoggedTime && pstMsgUpdts.LoggedTime.Hour == logDateTime.Hour
-                && pstMsgUpdts.LoggedTime.Minute == logDateTime.Minute && pstMsgUpdts.LoggedTime.Second == logDateTime.Second)
+            if (default(DateTime) != postMessageUpdated.LoggedTime && postMessageUpdated.LoggedTime.Hour == logDateTime.Hour
+                && postMessageUpdated.LoggedTime.Minute == logDateTime.Minute && postMessageUpdated.LoggedTime.Second == logDateTime.Second)
             {
-                pstMsgUpdts.LoggedTime = pstMsgUpdts.LoggedTime.AddDays(1);
+                postMessageUpdated.LoggedTime = postMessageUpdated.LoggedTime.AddDays(1);
             }
 
-            return pstMsgUpdts;
+            return postMessageUpdated;
         }
     }
 }

@@ -29,9 +29,9 @@ namespace PCInformation.implementations
 
         private void InitializeTenantid()
         {
-            using (PCAgentIDService pcAgtIdt = new PCAgentIDService())
+            using (PCAgentIDService idService = new PCAgentIDService())
             {
-                tenantid = pcAgtIdt.GetValue(PCAgentIDType.tenant_id.ToString()).ToString();
+                tenantid = idService.GetValue(PCAgentIDType.tenant_id.ToString()).ToString();
             }
         }
 
@@ -106,8 +106,8 @@ namespace PCInformation.implementations
         protected string GetPreviousDaySessionfile()
         {
             var loggedDate = GetDateFormat(sessionfilename).AddDays(-1);
-            var SessionFileName = string.Format("{0}{1}{2:00}{3:00}.json", HttpClientUtility.GetSessionFilePrefix(), loggedDate.Year, loggedDate.Month, loggedDate.Day);
-            return Path.Combine(HttpClientUtility.GetAppDataPath(), SessionFileName);
+            var sessionFileName = string.Format("{0}{1}{2:00}{3:00}.json", HttpClientUtility.GetSessionFilePrefix(), loggedDate.Year, loggedDate.Month, loggedDate.Day);
+            return Path.Combine(HttpClientUtility.GetAppDataPath(), sessionFileName);
         }
     }
 }

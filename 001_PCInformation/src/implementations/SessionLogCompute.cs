@@ -57,8 +57,8 @@ namespace PCInformation.implementations
 
         public object GetPCItems()
         {
-            PostMessageUpdated pstUpdate = GetLogStatus();
-            return new SessionModel(GetSessionData(pstUpdate.LoggedTime),
+            PostMessageUpdated postMessage = GetLogStatus();
+            return new SessionModel(GetSessionData(postMessage.LoggedTime),
                 sessionFilename, loggedDate);
         }
 
@@ -83,7 +83,7 @@ namespace PCInformation.implementations
 
         private HDDValidationState GetSessionValidateState(DateTime loggedTime)
         {
-            HDDValidationState retryMode = HDDValidationState.IsValid;
+            HDDValidationState validationState = HDDValidationState.IsValid;
 
             try
             {
@@ -113,9 +113,9 @@ namespace PCInformation.implementations
             }
             catch (Exception)
             {
-                retryMode = HDDValidationState.NotValid;
+                validationState = HDDValidationState.NotValid;
             }
-            return retryMode;
+            return validationState;
         }
 
         /// <summary>
@@ -123,17 +123,15 @@ namespace PCInformation.implementations
         /// </summary>
         private string GetSessionfile(DateTime loggedTime)
         {
-            string sessionFilepath = string.Empty;
-
             var filedata = HttpClientUtility.GetSessionfilteredfiles();
             if (default(DateTime) == loggedTime)
             {
                 return filedata[0];
             }
-            var PRCsssionfilename = string.Format("{0}{1}{2:00}{3:00}.json",
+            var dayFileName = string.Format("{0}{1}{2:00}{3:00}.json",
                 HttpClientUtility.GetSessionFilePrefix(), loggedTime.Year, loggedTime.Month, loggedTime.Day);
 
-            if (!filedata.Contains(Path.Combine(HttpClientUtility.GetAppDataPath(), PRCsssionfilename)))
+            if (!filedata.Contains(Path.Combine(HttpClientUtility.GetAppDataPath(), dayFileName)))
             {
                 loggedTime = loggedTime.AddDays(1);
                 if (loggedTime < DateTime.Now)
@@ -147,33 +145,32 @@ namespace PCInformation.implementations
                 }
             }
 
-            sessionFilepath = Path.Combine(HttpClientUtility.GetAppDataPath(), PRCsssionfilename);
-            return sessionFilepath;
+            return Path.Combine(HttpClientUtility.GetAppDataPath(), dayFileName);
         }
 
         private PostMessageUpdated GetLogStatus()
         {
-            PostMessageUpdated pstMsgUpdts = null;
-            string[] dayTime = "23:59:59".ToString().Split(':');
-            DateTime logDateTime = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, int.Parse(dayTime[0]), int.Parse(dayTime[1]), int.Parse(dayTime[2])); ;
+            PostMessageUpdated postMessageUpdated = null;
+            string[] timeParts = "23:59:59".Split(':');
+            DateTime logDateTime = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, int.Parse(timeParts[0]), int.Parse(timeParts[1]), int.Parse(timeParts[2]));
 
-            using (PCAgentIDService pcAgtIdt = new PCAgentIDService(Microsoft.Win32.Registry.CurrentUser,
+            using (PCAgentIDService idService = new PCAgentIDService(Microsoft.Win32.Registry.CurrentUser,
                 HttpClientUtility.GetCurrentUserRegPath()))
             {
-                pstMsgUpdts = NuGetJsonConverter.DeserializeJsonstring<PostMessageUpdated>(pcAgtIdt.GetValue(PCAgentIDType.sessionchange_updated.ToString()).ToString().ToString());
-                if (null == pstMsgUpdts)
+                postMessageUpdated = NuGetJsonConverter.DeserializeJsonstring<PostMessageUpdated>(idService.GetValue(PCAgentIDType.sessionchange_updated.ToString()).ToString());
+                if (null == postMessageUpdated)
                 {
-                    pstMsgUpdts = new PostMessageUpdated();
+                    postMessageUpdated = new PostMessageUpdated();
                 }
             }
 
-            if (default(DateTime) != pstMsgUpdts.LoggedTime && pstMsgUpdts.LoggedTime.Hour == logDateTime.Hour
-                && pstMsgUpdts.LoggedTime.Minute == logDateTime.Minute && pstMsgUpdts.LoggedTime.Second == logDateTime.Second)
+            if (default(DateTime) != postMessageUpdated.LoggedTime && postMessageUpdated.LoggedTime.Hour == logDateTime.Hour
+                && postMessageUpdated.LoggedTime.Minute == logDateTime.Minute && postMessageUpdated.LoggedTime.Second == logDateTime.Second)
             {
-                pstMsgUpdts.LoggedTime = pstMsgUpdts.LoggedTime.AddDays(1);
+                postMessageUpdated.LoggedTime = postMessageUpdated.LoggedTime.AddDays(1);
             }
 
-            return pstMsgUpdts;
+            return postMessageUpdated;
         }
     }
 }

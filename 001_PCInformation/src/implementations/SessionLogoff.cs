@@ -74,8 +74,8 @@ namespace PCInformation.implementations
                 List<LogData> PrevDaylogentries = GetLogEntries(prevDaySessionfile);
                 List<LogData> CurrDaylogentries = GetLogEntries(sessionfilename);
 
-                List<PollingData> pollingEntries1 = GetPollingEntries(HttpClientUtility.GetPollingloggerpath(prevDaySessionfile));
-                List<PollingData> pollingEntries2 = GetPollingEntries(HttpClientUtility.GetPollingloggerpath(sessionfilename));
+                List<PollingData> prevDayPollingEntries = GetPollingEntries(HttpClientUtility.GetPollingloggerpath(prevDaySessionfile));
+                List<PollingData> currDayPollingEntries = GetPollingEntries(HttpClientUtility.GetPollingloggerpath(sessionfilename));
                 #endregion
                 // A cross-midnight session is only reconstructed when both days have sign-in
                 // entries.
@@ -99,8 +99,8 @@ namespace PCInformation.implementations
                     #endregion
                     // Only polls after the last entry of the previous day and before the first
                     // entry of the current day count as activity across midnight.
-                    List<PollingData> pollinglistPrevDay = pollingEntries1.FindAll((item) => item.poll_time > PrevDaylogentries[(PrevDaylogentries.Count - 1)].log_time);
-                    List<PollingData> pollinglistCurrDay = pollingEntries2.FindAll((item) => item.poll_time < CurrDaylogentries[0].log_time);
+                    List<PollingData> pollinglistPrevDay = prevDayPollingEntries.FindAll((item) => item.poll_time > PrevDaylogentries[(PrevDaylogentries.Count - 1)].log_time);
+                    List<PollingData> pollinglistCurrDay = currDayPollingEntries.FindAll((item) => item.poll_time < CurrDaylogentries[0].log_time);
 
                     // Expected poll counts assume one poll per minute, for example a last entry at
                     // 23:50 expects 9 polls and a first entry at 00:05 expects 5.

@@ -44,7 +44,7 @@ namespace PCInformation.implementations
             List<LogData> filteredLogdata = new List<LogData>();
             // Entries are read from the session file itself, and the parameters only give the
             // length of the loop.
-            List<LogData> alllogenties = NuGetJsonConverter.DeserializeJsonfile<List<LogData>>(sessionfilename, true);
+            List<LogData> allLogEntries = NuGetJsonConverter.DeserializeJsonfile<List<LogData>>(sessionfilename, true);
             // Twice the larger list length gives room for one logon and one logoff per pair.
             int count = loginentries.Count > logoutentries.Count ? loginentries.Count : logoutentries.Count;
             for (int i = 0; i < count * 2; i++)
@@ -55,14 +55,14 @@ namespace PCInformation.implementations
                 {
                     // When two entries of the same type follow each other, a placeholder of the
                     // expected type goes in between to keep the alternation.
-                    if (!alllogenties[i].type.ToLower().Equals(sessionState.ToString()))
+                    if (!allLogEntries[i].type.ToLower().Equals(sessionState.ToString()))
                     {
                         filteredLogdata.Insert(filteredLogdata.Count, GetTempLogData(sessionState.ToString()));
-                        filteredLogdata.Add(alllogenties[i]);
+                        filteredLogdata.Add(allLogEntries[i]);
                     }
                     else
-                        filteredLogdata.Add(alllogenties[i]);
-                    sessionState = SessionState.logon.ToString().Equals(alllogenties[i].type.ToLower()) ? SessionState.logoff : SessionState.logon;
+                        filteredLogdata.Add(allLogEntries[i]);
+                    sessionState = SessionState.logon.ToString().Equals(allLogEntries[i].type.ToLower()) ? SessionState.logoff : SessionState.logon;
 
                 }
                 catch
