@@ -70,7 +70,7 @@ namespace TSVerification
             catch (Exception)
             {
             }
-            return; ;
+            return;
         }
 
         /// <summary>
@@ -88,7 +88,7 @@ namespace TSVerification
             catch (Exception)
             {
             }
-            return; ;
+            return;
         }
     }
 }

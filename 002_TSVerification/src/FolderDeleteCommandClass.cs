@@ -37,19 +37,19 @@ public class FolderDeleteCommandClass : ICommand
             {
                 for (int k = 0; k < j; k++)
                 {
-                    string str;
-                    string str2;
-                    str = vm.FolderList[j].Name.ToLower();
-                    str = str.TrimEnd(new char[] { '\\' });
-                    str2 = vm.FolderList[k].Name.ToLower();
-                    str2 = str2.TrimEnd(new char[] { '\\' });
+                    string strFolder;
+                    string strFolderCheck;
+                    strFolder = vm.FolderList[j].Name.ToLower();
+                    strFolder = strFolder.TrimEnd(new char[] { '\\' });
+                    strFolderCheck = vm.FolderList[k].Name.ToLower();
+                    strFolderCheck = strFolderCheck.TrimEnd(new char[] { '\\' });
                     // A folder is nested only when the longer path starts with the shorter one
                     // plus a backslash, so "c:\data2" is not counted as inside "c:\data".
-                    if (str.Length > str2.Length && str.StartsWith(str2 + "\\"))
+                    if (strFolder.Length > strFolderCheck.Length && strFolder.StartsWith(strFolderCheck + "\\"))
                     {
                         vm.FolderList[j].Status = 1;
                     }
-                    if (str2.Length > str.Length && str2.StartsWith(str + "\\"))
+                    if (strFolderCheck.Length > strFolder.Length && strFolderCheck.StartsWith(strFolder + "\\"))
                     {
                         vm.FolderList[k].Status = 1;
                     }

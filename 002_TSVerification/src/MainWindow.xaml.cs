@@ -242,7 +242,7 @@ public partial class MainWindow : Window
     }
     private void Button_FolderBrowse_Click(object sender, RoutedEventArgs e)
     {
-        DialogResult b;
+        DialogResult dlgRet;
         var fb = new FolderBrowserDialog();
         if (m_bHM_Menu)
         {
@@ -255,20 +255,20 @@ public partial class MainWindow : Window
             var window = Window.GetWindow(dpo);
             if (window != null)
             {
-                b = fb.ShowDialog(window);
+                dlgRet = fb.ShowDialog(window);
             }
             else
             {
                 // If the sender has no window, the dialog is never shown, and the result is
                 // treated the same as a cancel.
-                b = TSVerification.DialogResult.None;
+                dlgRet = TSVerification.DialogResult.None;
             }
         }
         else
         {
-            b = fb.ShowDialog(IntPtr.Zero);
+            dlgRet = fb.ShowDialog(IntPtr.Zero);
         }
-        if (b == TSVerification.DialogResult.OK)
+        if (dlgRet == TSVerification.DialogResult.OK)
         {
             MainWindowViewModel vm;
             int c;

@@ -36,10 +36,10 @@ public class MainWindowViewModel : INotifyPropertyChanged
     /// </summary>
     public bool FolderAdd(string strFolder)
     {
-        bool b;
+        bool bFind;
         int status;
         string strFolderAdd;
-        b = false;
+        bFind = false;
         status = 0;
         strFolderAdd = strFolder.ToLower();
         for (int i = 0; i < FolderList.Count; i++)
@@ -49,10 +49,10 @@ public class MainWindowViewModel : INotifyPropertyChanged
             // Trailing backslashes are ignored, so "c:\a" and "c:\a\" count as the same folder.
             if (strFolderAdd.TrimEnd(new char[] { '\\' }) == strFolderCheck.TrimEnd(new char[] { '\\' }))
             {
-                b = true;
+                bFind = true;
             }
         }
-        if (b)
+        if (bFind)
         {
             return false;
         }

@@ -129,9 +129,9 @@ namespace TSVerification
             // are applied here. Without both, the window could be closed mid-run without going
             // through Button_Click's cancel path.
             var hwnd = new WindowInteropHelper(this).Handle;
-            int s = GetWindowLong(hwnd, GWL_STYLE);
-            s = s & ~WS_SYSMENU;
-            SetWindowLong(hwnd, GWL_STYLE, s);
+            int style = GetWindowLong(hwnd, GWL_STYLE);
+            style = style & ~WS_SYSMENU;
+            SetWindowLong(hwnd, GWL_STYLE, style);
             // Hooks the same handle whose style was just changed, so Alt+F4 is caught for the
             // whole life of the window.
             HwndSource.FromHwnd(new WindowInteropHelper(this).Handle).AddHook(WndProc);
@@ -399,25 +399,25 @@ namespace TSVerification
                     Process.Start("explorer.exe", '"'+ m_strCSVFolder+'"');
                 }
             }
-            catch (Exception exe) when (exe is UnauthorizedAccessException ||
-                                        exe is ArgumentException ||
-                                        exe is ArgumentNullException ||
-                                        exe is DirectoryNotFoundException ||
-                                        exe is PathTooLongException ||
-                                        exe is IOException ||
-                                        exe is System.Security.SecurityException ||
-                                        exe is ObjectDisposedException)
+            catch (Exception ex) when (ex is UnauthorizedAccessException ||
+                                        ex is ArgumentException ||
+                                        ex is ArgumentNullException ||
+                                        ex is DirectoryNotFoundException ||
+                                        ex is PathTooLongException ||
+                                        ex is IOException ||
+                                        ex is System.Security.SecurityException ||
+                                        ex is ObjectDisposedException)
             {
                 // The I/O-related exceptions get an access message. Anything else falls to the
                 // generic catch below. Either way the CSV may be partial.
                 m_dl.WriteLine("CSV:" + m_strCSVFileName);
-                m_dl.WriteLine(exe.ToString());
+                m_dl.WriteLine(ex.ToString());
                 TextBlock_Status.Text = ("出力先フォルダーにアクセスできませんでした。");
             }
-            catch (Exception exu)
+            catch (Exception ex)
             {
                 m_dl.WriteLine("CSV:" + m_strCSVFileName);
-                m_dl.WriteLine(exu.ToString());
+                m_dl.WriteLine(ex.ToString());
                 TextBlock_Status.Text = ("予期せぬエラーが発生しました。");
             }
         }
@@ -466,7 +466,7 @@ namespace TSVerification
             string strFilename = "";
             string strFolder = "";
             string strName = "";
-            string str1;
+            string strNotTarget;
             try
             {
                 strFilename = System.IO.Path.GetFileName(strFile);
@@ -519,7 +519,7 @@ namespace TSVerification
 
             // Default row for an unsupported or unverifiable file: three empty date columns, then
             // "対象外".
-            str1 = strName + ",,,対象外";
+            strNotTarget = strName + ",,,対象外";
             try
             {
 
@@ -529,7 +529,7 @@ namespace TSVerification
                 // A non-zero Open result means the file was not opened, so Close is not called.
                 if (iRet != 0)
                 {
-                    sw.WriteLine(str1);
+                    sw.WriteLine(strNotTarget);
                     return false;
                 }
 
@@ -540,7 +540,7 @@ namespace TSVerification
                 m_dl.WriteLine("=" + iRet.ToString()+",Count="+iSigCount.ToString());
                 if (iSigCount == 0)
                 {
-                    sw.WriteLine(str1);
+                    sw.WriteLine(strNotTarget);
                     m_pSky.Close();
                     return false;
                 }
@@ -562,29 +562,29 @@ namespace TSVerification
                         //Timestampのタイムゾーンを読み込む
                         IFormatProvider fp = System.Globalization.CultureInfo.InvariantCulture.DateTimeFormat;
                         DateTimeOffset dtValue;
-                        string d1 = "";
+                        string strVerifyTime = "";
                         // The time text carries its own offset, which is converted to Japan time.
                         // If parsing fails, the cell stays empty rather than failing the row.
                         if (DateTimeOffset.TryParseExact(status.VerifyTime, "yyyy/MM/dd HH:mm:sszzz", fp, System.Globalization.DateTimeStyles.AssumeLocal, out dtValue))
                         {
-                            d1 = TimeZoneInfo.ConvertTime(dtValue, TIMEZONE_JST).ToString("yyyy/MM/dd HH:mm:ss");
+                            strVerifyTime = TimeZoneInfo.ConvertTime(dtValue, TIMEZONE_JST).ToString("yyyy/MM/dd HH:mm:ss");
                         }
-                        string d2 = "";
+                        string strSignTime = "";
                         if (DateTimeOffset.TryParseExact(status.SignTime, "yyyy/MM/dd HH:mm:sszzz", fp, System.Globalization.DateTimeStyles.AssumeLocal, out dtValue))
                         {
-                            d2 = TimeZoneInfo.ConvertTime(dtValue, TIMEZONE_JST).ToString("yyyy/MM/dd HH:mm:ss");
+                            strSignTime = TimeZoneInfo.ConvertTime(dtValue, TIMEZONE_JST).ToString("yyyy/MM/dd HH:mm:ss");
                         }
 
 
                         m_dl.WriteLine("status.status=" + sigStatus.ToString() + "\nVerifyTime:" + status.VerifyTimeStatus.ToString() + ":" + status.VerifyTime + "\nSignTime:" + status.SignTimeStatus.ToString() + ":" + status.SignTime);
-                        string d3 = "";
+                        string strExpiryDate = "";
                         if (sigStatus == (int)svsStatus.SVS_VALID)
                         {
-                            // s1 and s2 are parallel arrays. Entry j of s1 is the label written
-                            // for timestamp status s2[j], so both must keep the same length and
-                            // order.
-                            string[] s1 = { "無効または不明", "有効", "無効または不明", "無効または不明", "無効または不明", "無効または不明", "無効または不明", "編集", "無効または不明", "編集", "無効または不明", "無効または不明", "無効または不明", };
-                            Int16[] s2 = {
+                            // strResults and iTimestampStatuses are parallel arrays. Entry j of
+                            // strResults is the label written for timestamp status
+                            // iTimestampStatuses[j], so both must keep the same length and order.
+                            string[] strResults = { "無効または不明", "有効", "無効または不明", "無効または不明", "無効または不明", "無効または不明", "無効または不明", "編集", "無効または不明", "編集", "無効または不明", "無効または不明", "無効または不明", };
+                            Int16[] iTimestampStatuses = {
                                     (int)svTimestampStatus.SVTS_UNKNOWN,
                                     (int)svTimestampStatus.SVTS_VALID,
                                     (int)svTimestampStatus.SVTS_NOTTAMPERED,
@@ -603,26 +603,27 @@ namespace TSVerification
                             {
 
                                 m_dl.WriteLine("status.TimestampInfo.status=" + status.TimestampInfo.status.ToString());
-                                d3 = AddExpiryDate(ref status);
+                                strExpiryDate = AddExpiryDate(ref status);
                                 int j;
-                                for (j = 0; j < s2.Length; j++)
+                                for (j = 0; j < iTimestampStatuses.Length; j++)
                                 {
-                                    if (status.TimestampInfo.status == s2[j])
+                                    if (status.TimestampInfo.status == iTimestampStatuses[j])
                                     {
-                                        sw.WriteLine(strName + d2 + "," + d1 + "," + d3 + "," + s1[j]);
+                                        sw.WriteLine(strName + strSignTime + "," + strVerifyTime + "," + strExpiryDate + "," + strResults[j]);
                                         break;
                                     }
                                 }
-                                // A timestamp status not listed in s2 is reported as "対象外".
-                                if (j >= s2.Length)
+                                // A timestamp status not listed in iTimestampStatuses is reported as
+                                // "対象外".
+                                if (j >= iTimestampStatuses.Length)
                                 {
-                                    sw.WriteLine(str1);
+                                    sw.WriteLine(strNotTarget);
                                 }
                             }
                             else
                             {
                                 m_dl.WriteLine("status.TimestampInfo=null");
-                                sw.WriteLine(str1);
+                                sw.WriteLine(strNotTarget);
 
                             }
                         }
@@ -631,14 +632,14 @@ namespace TSVerification
                             if (status.TimestampInfo != null)
                             {
                                 m_dl.WriteLine("status.TimestampInfo.status=" + status.TimestampInfo.status.ToString());
-                                d3 = AddExpiryDate(ref status);
+                                strExpiryDate = AddExpiryDate(ref status);
                             }
-                            sw.WriteLine(str1);
+                            sw.WriteLine(strNotTarget);
                         }
                     }
                     else
                     {
-                        sw.WriteLine(str1);
+                        sw.WriteLine(strNotTarget);
 
                     }
                 }
@@ -657,9 +658,9 @@ namespace TSVerification
                                       (uint)SVErrCode.SVERR_DOC_OPEN_ERR} ;
 
                 bool bFind=false;
-                foreach (uint ex1 in iOpenError)
+                foreach (uint iError in iOpenError)
                 {
-                    if (exc.ErrorCode == (int)ex1)
+                    if (exc.ErrorCode == (int)iError)
                     {
                         bFind = true;
                         break;
