@@ -42,11 +42,11 @@ namespace APIConnector
                 string format = @"hh\:mm\:ss";
                 string scheduleTime = "00:00:00";
                 string pc_agent_servicefilerun = "00:00:00";
-                using (PCAgentIDService pCAgentIDService = new PCAgentIDService(Registry.CurrentUser, HttpClientUtility.GetCurrentUserRegPath()))
+                using (PCAgentIDService idService = new PCAgentIDService(Registry.CurrentUser, HttpClientUtility.GetCurrentUserRegPath()))
                 {
-                    environment =  pCAgentIDService.GetValue("endpoint").ToString();
-                    scheduleTime = pCAgentIDService.GetValue("scheduletime").ToString();
-                    pc_agent_servicefilerun = pCAgentIDService.GetValue("pc_agent_service_scheduletime").ToString();
+                    environment = idService.GetValue("endpoint").ToString();
+                    scheduleTime = idService.GetValue("scheduletime").ToString();
+                    pc_agent_servicefilerun = idService.GetValue("pc_agent_service_scheduletime").ToString();
                     TimeSpan timeobj;
                     // TryParseExact with the escaped format accepts only "hh:mm:ss" with hours
                     // 0-23, so "7:05:00" or "24:00:00" are replaced with "00:00:00".

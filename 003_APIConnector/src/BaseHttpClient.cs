@@ -57,8 +57,8 @@ namespace APIConnector
                 result = NuGetJsonConverter.DeserializeJsonstring<T>(
                             NuGetJsonConverter.SerializeStatusJson(new PostModel
                             {
-                                StatusCode = 401,
-                                Message = $"Invalid user"
+                                StatusCode = HttpClientUtility.INVALID_USER,
+                                Message = "Invalid user"
                             })
                             );
             }

@@ -72,7 +72,7 @@ namespace APIConnector
 
         public static string ComputeSha256Hash(string rawData)
         {
-            StringBuilder Sb = new StringBuilder();
+            StringBuilder sb = new StringBuilder();
             using (SHA256 hash = SHA256Managed.Create())
             {
                 Byte[] result = hash.ComputeHash(Encoding.UTF8.GetBytes(rawData));
@@ -80,10 +80,10 @@ namespace APIConnector
                 // characters long.
                 for (Int32 i = 0; i < result.Length; i++)
                 {
-                    Sb.Append(result[i].ToString("x2"));
+                    sb.Append(result[i].ToString("x2"));
                 }
             }
-            return Sb.ToString();
+            return sb.ToString();
         }
 
         /// <summary>
@@ -137,22 +137,19 @@ namespace APIConnector
 
         public static string GetAppPath()
         {
-            string appPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            return appPath;
+            return Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
         }
         #endregion
         
         #region get registry path
         public static string GetLocalMachineRegPath()
         {
-            string regpath = $"{@"SYSTEM\CurrentControlSet\Services"}\\{"PCAgentService"}";            
-            return regpath;
+            return @"SYSTEM\CurrentControlSet\Services\PCAgentService";
         }
         
         public static string GetCurrentUserRegPath()
         {
-            string regpath = $"{@"Software\Sharp"}\\{"PCAgent"}";
-            return regpath;
+            return @"Software\Sharp\PCAgent";
         }
         #endregion
 
@@ -173,7 +170,7 @@ namespace APIConnector
         public static string GetPCPortalFilePath()
         {
             var path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            return Path.Combine(path, $"..\\{"Portal\\resources\\app\\package.json"}");
+            return Path.Combine(path, @"..\Portal\resources\app\package.json");
         }
         #endregion
 
@@ -181,7 +178,7 @@ namespace APIConnector
 
         public static string GetHDDFilePrefix()
         {
-            return $"PCHDDSMARTData_";
+            return "PCHDDSMARTData_";
         }
 
         public static string GetHDDFilepath()
@@ -190,7 +187,7 @@ namespace APIConnector
             // Month and day are zero-padded, so 5 March 2024 gives PCHDDSMARTData_20240305.json;
             // the file changes at local midnight.
             string fileName = $"{GetHDDFilePrefix()}{now.Year}{now.Month:00}{now.Day:00}.json";
-            return Path.Combine(GetCommonLocationPath(), $"{fileName}");
+            return Path.Combine(GetCommonLocationPath(), fileName);
         }
         #endregion
 
@@ -198,7 +195,7 @@ namespace APIConnector
 
         public static string GetSmartHddFilePath()
         {
-            return Path.Combine(GetCommonLocationPath(), $"smarthdd.log");
+            return Path.Combine(GetCommonLocationPath(), "smarthdd.log");
         }
         #endregion
 
@@ -206,7 +203,7 @@ namespace APIConnector
 
         public static string GetDisplayDataFilePrefix()
         {
-            return $"DISPLAYData_";
+            return "DISPLAYData_";
         }
 
         /// <summary>
@@ -254,7 +251,7 @@ namespace APIConnector
 
         public static string GetprintcountDataFilePrefix()
         {
-            return $"PRINTCOUNTLOGData_";
+            return "PRINTCOUNTLOGData_";
         }
 
         /// <summary>
@@ -296,23 +293,22 @@ namespace APIConnector
 
         public static string GetAutoLogonRegPath()
         {
-            string regpath = $"{@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Winlogon"}";
-            return regpath;
+            return @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Winlogon";
         }
         #endregion
 
         #region LocalMachine
         public static  string GetWindowsUpdateLocationPath()
         {
-            return $"{@"Software\Policies\Microsoft\Windows\WindowsUpdate\AU"}";
+            return @"Software\Policies\Microsoft\Windows\WindowsUpdate\AU";
         }
 
         public static List<string> GetWindowsInstallerPath()
         {
             return new List<string>()
             {
-               $"{@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall"}"
-               , $"{@"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall"}"
+               @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall"
+               , @"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall"
             };
         }
         #endregion
@@ -335,8 +331,7 @@ namespace APIConnector
         {
           string confPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location),
               "servicemode.conf");
-          bool localExists =  File.Exists(confPath);
-          return localExists;
+          return File.Exists(confPath);
         }   
         
         public static string GetServiceModeCommonLocation()
@@ -351,7 +346,7 @@ namespace APIConnector
         public static string GetDevicelistpath()
         {
             string deviceinfoPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            return $"{deviceinfoPath}\\{"lanvano-office\\deviceinfo.json"}";
+            return $@"{deviceinfoPath}\lanvano-office\deviceinfo.json";
         }
         #endregion
 
@@ -359,12 +354,12 @@ namespace APIConnector
 
         public static string GetSessionFilePrefix()
         {
-            return $"sessionlogger_";
+            return "sessionlogger_";
         }
 
         public static string GetPollingFilePrefix()
         {
-            return $"polling_";
+            return "polling_";
         }
 
         /// <summary>
@@ -403,7 +398,7 @@ namespace APIConnector
 
             }
             string filename = $"{GetPollingFilePrefix()}{pollingDay.Year}{pollingDay.Month:00}{pollingDay.Day:00}.json";
-            return Path.Combine(GetCommonLocationPath(), $"{filename}");
+            return Path.Combine(GetCommonLocationPath(), filename);
         }
         /// <summary>
         /// The folder GetSessionloggerpath writes the session logs into.
@@ -458,14 +453,14 @@ namespace APIConnector
                 .Where(file => Regex.IsMatch(file.Name, GetSessionFilePrefix()))
                         .OrderBy(f => f.LastWriteTime).Select(f => f.FullName).ToList();
 
-                using (PCAgentIDService pCAgentIDService = new PCAgentIDService(
+                using (PCAgentIDService idService = new PCAgentIDService(
                    Registry.CurrentUser,
                   GetCurrentUserRegPath()))
                 {
                     // A missing registry value makes ToString throw, and the catch then returns an
                     // empty list.
                     pollingSynced = NuGetJsonConverter.DeserializeJsonstring<PostMessageUpdated>(
-                                        pCAgentIDService.GetValue(PCAgentIDType.sessionchange_updated.ToString()).ToString().ToString());
+                                        idService.GetValue(PCAgentIDType.sessionchange_updated.ToString()).ToString());
                     pollingSynced = pollingSynced == null ?
                                         new PostMessageUpdated() : pollingSynced;
                 }
@@ -505,14 +500,14 @@ namespace APIConnector
         #region os-info/osplatform.json file path
         public static string GetOSPlatformfilepath()
         {
-            return Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), $"os_info.json");
+            return Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "os_info.json");
         }
         #endregion
 
         #region get cpu name registry path
         public static string GetCPUNameLocationPath()
         {
-            return $"{@"HARDWARE\DESCRIPTION\System\CentralProcessor\0"}";
+            return @"HARDWARE\DESCRIPTION\System\CentralProcessor\0";
         }
         #endregion
     }

@@ -21,7 +21,7 @@ namespace APIConnector
         public PCAgentIDJsonService(PCAgentOperationType opertype, string filename)
         {
             operationType = opertype;
-            filepath = Path.Combine(HttpClientUtility.GetAppPath(), $"Lanvano-Office", filename);
+            filepath = Path.Combine(HttpClientUtility.GetAppPath(), "Lanvano-Office", filename);
         }
 
         /// <summary>
@@ -49,7 +49,7 @@ namespace APIConnector
                     logger.Write(NuGetJsonConverter.SerializeStatusJson(dataObject));
                 }
             }
-            catch (Exception exce)
+            catch (Exception)
             {
                 throw;
             }

@@ -139,7 +139,7 @@ namespace APIConnector
             {
                 hashValue = HttpClientUtility.ComputeSha256Hash(keyValue);
             }
-            return  hashValue;
+            return hashValue;
         }
         /// <summary>
         /// get enum from input string 
@@ -165,7 +165,7 @@ namespace APIConnector
                 if (registryKey != null)
                 {
                     object obj = registryKey.GetValue(keyName);
-                    isKeyExists = obj == null ? false : true;
+                    isKeyExists = obj != null;
                 }
             }
             return isKeyExists;
@@ -205,8 +205,8 @@ namespace APIConnector
                              string searchkeyName = "DisplayName",
                              string getkeyName = "DisplayVersion")
         {
-            string t = string.Empty;
-            if (registryHiveType == null) return t;
+            string keyValue = string.Empty;
+            if (registryHiveType == null) return keyValue;
             // Search for instance of installed application  
             foreach (string sk in registryHiveType.GetSubKeyNames())
             { 
@@ -216,14 +216,14 @@ namespace APIConnector
                     {
                         if (databaseNameKey.GetValue(searchkeyName).ToString().Trim().Equals(searchKey))
                         {
-                            t = databaseNameKey.GetValue(getkeyName).ToString();
+                            keyValue = databaseNameKey.GetValue(getkeyName).ToString();
                         }
                     }
                     catch { continue; }
-                    if (!string.IsNullOrEmpty(t)) break;
+                    if (!string.IsNullOrEmpty(keyValue)) break;
                 }
             }
-            return t;
+            return keyValue;
         }
     }
 }

@@ -13,11 +13,11 @@ namespace APIConnector
         /// <summary>
         /// status code with message
         /// </summary>
-        /// <param name="statsu_code"></param>
+        /// <param name="status_code"></param>
         /// <param name="msg"></param>
-        public PostModel(int statsu_code, string msg)
+        public PostModel(int status_code, string msg)
         {
-            StatusCode = statsu_code;
+            StatusCode = status_code;
             Message = msg;
         }
         public PostModel()

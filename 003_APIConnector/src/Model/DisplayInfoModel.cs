@@ -53,13 +53,13 @@ namespace APIConnector.Model
         /// <summary>
         /// list of DisplayInfoModel details
         /// </summary>
-        public List<DisplayInfoModel> lstdilsplayinfo { get; set; }
+        public List<DisplayInfoModel> lstdisplayinfo { get; set; }
 
         /// <summary>
         /// Copies the list, so later changes to the caller's list do not affect this model; a null
         /// list throws ArgumentNullException. tenantId is left unset.
         /// </summary>
-        public DisplayModel(List<DisplayInfoModel> lstDisplay, string filename, DateTime loggeddt) { loggedDate = loggeddt; loggedFileName = filename; lstdilsplayinfo = new List<DisplayInfoModel>(lstDisplay); }
+        public DisplayModel(List<DisplayInfoModel> lstDisplay, string filename, DateTime loggeddt) { loggedDate = loggeddt; loggedFileName = filename; lstdisplayinfo = new List<DisplayInfoModel>(lstDisplay); }
         
     }
 }

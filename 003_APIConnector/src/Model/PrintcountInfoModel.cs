@@ -40,6 +40,6 @@ namespace APIConnector.Model
         /// Copies the list, so later changes to the caller's list do not affect this model; a null
         /// list throws ArgumentNullException. tenantId is left unset.
         /// </summary>
-        public Printcountmodel(List<PrintcountInfoModel> lstDisplay, string filename, DateTime loggeddt) { this.loggedDate = loggeddt; this.loggedFileName = filename; this.lstprintinfo = new List<PrintcountInfoModel> (lstDisplay); }     
+        public Printcountmodel(List<PrintcountInfoModel> lstPrintcount, string filename, DateTime loggeddt) { this.loggedDate = loggeddt; this.loggedFileName = filename; this.lstprintinfo = new List<PrintcountInfoModel> (lstPrintcount); }     
     }
 }

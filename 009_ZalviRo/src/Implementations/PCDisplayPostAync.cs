@@ -50,7 +50,7 @@ namespace ZalviRo.Implementations
                 PostModel returnValues = new DisplayPostmodel(StatusCode, "", displaymodelData.loggedDate);
                 // An empty log is deleted and treated as an error so the controller does not post
                 // it.
-                if (displaymodelData.lstdilsplayinfo.Count == 0)
+                if (displaymodelData.lstdisplayinfo.Count == 0)
                 {
                     File.Delete(displaymodelData.loggedFileName);
                     return new DisplayPostmodel(ErrorCode, "empty log", displaymodelData.loggedDate);
@@ -58,12 +58,12 @@ namespace ZalviRo.Implementations
                 IHttpClient httpClient = GetHttpClient(AppConfiguration.GetInstance().PCStatus);
                 // Resumes after the entry that matches the saved date; startingIndex is set by
                 // GetPostDataObject.
-                for(int dispIndex = startingIndex; dispIndex < displaymodelData.lstdilsplayinfo.Count; dispIndex++)
+                for(int dispIndex = startingIndex; dispIndex < displaymodelData.lstdisplayinfo.Count; dispIndex++)
                 {
-                    displaymodelData.lstdilsplayinfo[dispIndex].tenant_id = displaymodelData.tenantId;
-                    displaymodelData.lstdilsplayinfo[dispIndex].agent_version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
-                    returnValues = await httpClient.PostAsync<PostModel>(displaymodelData.lstdilsplayinfo[dispIndex]);
-                    returnValues = new DisplayPostmodel(returnValues, displaymodelData.lstdilsplayinfo[dispIndex].operating_time_end);
+                    displaymodelData.lstdisplayinfo[dispIndex].tenant_id = displaymodelData.tenantId;
+                    displaymodelData.lstdisplayinfo[dispIndex].agent_version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
+                    returnValues = await httpClient.PostAsync<PostModel>(displaymodelData.lstdisplayinfo[dispIndex]);
+                    returnValues = new DisplayPostmodel(returnValues, displaymodelData.lstdisplayinfo[dispIndex].operating_time_end);
                     // Stops on the first response other than 200, and the last response decides the
                     // outcome.
                     if (StatusCode != returnValues.StatusCode) { break; }
@@ -96,7 +96,7 @@ namespace ZalviRo.Implementations
                 {
                     displayInfoModel.tenantId = (regServiceObj.GetValue(PCAgentIDType.tenant_id.ToString())).ToString();
                 }
-                startingIndex = displayInfoModel.lstdilsplayinfo.FindIndex(delegate (DisplayInfoModel item)
+                startingIndex = displayInfoModel.lstdisplayinfo.FindIndex(delegate (DisplayInfoModel item)
                 {
                     return (item.operating_time_end.Equals(displayInfoModel.loggedDate));
                 });
