@@ -357,7 +357,7 @@ namespace PCInformation
                         {
                             if (!File.Exists(GetHDDFilepath()))
                             {
-                                PauseReadingInfo(60);
+                                PauseReadingInfo(HttpClientUtility.PAUSE_READ_INFO_INTERVAL);
                             }
                             else
                             {
@@ -368,7 +368,7 @@ namespace PCInformation
                         }
                         catch (System.Exception)
                         {
-                            PauseReadingInfo(60);
+                            PauseReadingInfo(HttpClientUtility.PAUSE_READ_INFO_INTERVAL);
                         }
                         finally
                         {
