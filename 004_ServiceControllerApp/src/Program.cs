@@ -57,7 +57,7 @@ namespace ServiceControllerApp
                     iServiceAgent.SendParams(args.Skip(1).ToArray());
                     break;
                 default:
-                    System.Console.WriteLine($"Given service status type is not correct.\nIt should be either \"start\" or \"stop\"");
+                    System.Console.WriteLine("Given service status type is not correct.\nIt should be either \"start\" or \"stop\"");
                     break;
             }
         }
@@ -73,7 +73,7 @@ namespace ServiceControllerApp
 
             if (args == null || args.Length == 0)
             {
-                System.Console.WriteLine($"Given service status type is not correct.\nIt should be either \"start\" (or) \"stop\" (or) \"params\"");
+                System.Console.WriteLine("Given service status type is not correct.\nIt should be either \"start\" (or) \"stop\" (or) \"params\"");
                 return false;
             }
 
@@ -85,7 +85,7 @@ namespace ServiceControllerApp
                     // messages.
                     if (noOfArgsforStartOrStop != args.Length)
                     {
-                        System.Console.WriteLine($"Invalid arguments.\n Syntax is ServiceControllerApp.exe -servicestatus");
+                        System.Console.WriteLine("Invalid arguments.\n Syntax is ServiceControllerApp.exe -servicestatus");
                         isValid = false;                        
                     }
 
@@ -93,7 +93,7 @@ namespace ServiceControllerApp
                     // while the service is absent.
                     if (!ServiceUtllity.IsServiceExists(serviceName))
                     {
-                        System.Console.WriteLine($"Invalid arguments.\n Service doesnot exists");
+                        System.Console.WriteLine("Invalid arguments.\n Service doesnot exists");
                         isValid = false;
                     }
                     break;
@@ -104,25 +104,25 @@ namespace ServiceControllerApp
                     // among the arguments.
                     if (!((args.Length % 2 == 0) || args.Contains("-sendpcstatus")))
                     {
-                        System.Console.WriteLine($"Invalid arguments.\n Syntax is ServiceControllerApp.exe -installpcagent/-uninstallpcagent <PCAgentService binaries location>");
+                        System.Console.WriteLine("Invalid arguments.\n Syntax is ServiceControllerApp.exe -installpcagent/-uninstallpcagent <PCAgentService binaries location>");
                         isValid = false;
                     }
                     break;
                 case "-params":
                     if (args.Length < minNoOfArgsforParams || args.Length > maxNoOfArgsforParams)
                     {
-                        System.Console.WriteLine($"Invalid arguments.\n Syntax is ServiceControllerApp.exe -params <arguments>");
+                        System.Console.WriteLine("Invalid arguments.\n Syntax is ServiceControllerApp.exe -params <arguments>");
                         isValid = false;
                     }
 
                     if (!ServiceUtllity.IsServiceExists(serviceName))
                     {
-                        System.Console.WriteLine($"Invalid arguments.\n Service doesnot exists");
+                        System.Console.WriteLine("Invalid arguments.\n Service doesnot exists");
                         isValid = false;
                     }
                     break;
                 default:
-                    System.Console.WriteLine($"Given service status type is not correct.\nIt should be either \"start\" (or) \"stop\" (or) \"params\"");
+                    System.Console.WriteLine("Given service status type is not correct.\nIt should be either \"start\" (or) \"stop\" (or) \"params\"");
                     break;
             }
 

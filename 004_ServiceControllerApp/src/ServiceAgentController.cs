@@ -90,7 +90,7 @@ namespace ServiceControllerApp
             {
                 // The last element is taken as the assembly path; an empty array would throw here
                 // and be caught below.
-                if (System.IO.File.Exists(listArgs[listArgs.Count() - 1].ToString()))
+                if (System.IO.File.Exists(listArgs[listArgs.Count() - 1]))
                 {
                     // The array is passed unchanged, so any option such as "/u" must come before
                     // the path.
