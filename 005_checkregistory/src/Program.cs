@@ -45,10 +45,10 @@ namespace checkregistory
                     // The argument is the 19-character prefix "ipc_message_PCAgent" followed
                     // directly by Base64 of UTF-8 JSON. Substring strips that prefix length. Bad
                     // Base64 or JSON throws here and is written out by the catch in Main.
-                    dynamic dis = Codeplex.Data.DynamicJson.Parse(mbs.Decode(args[0].Substring("ipc_message_PCAgent".Length)));
-                    String tenantId = dis.tenantID;
-                    String userId = dis.userID;
-                    String endpoint = dis.endpoint;
+                    dynamic ipcMessage = Codeplex.Data.DynamicJson.Parse(mbs.Decode(args[0].Substring("ipc_message_PCAgent".Length)));
+                    String tenantId = ipcMessage.tenantID;
+                    String userId = ipcMessage.userID;
+                    String endpoint = ipcMessage.endpoint;
                     set_PCAgent(tenantId, userId, endpoint);
                 }
                 else if (args.Length == 1 && args[0] == "--uninstall")
