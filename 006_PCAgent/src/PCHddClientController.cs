@@ -52,10 +52,10 @@ namespace PCAgent
                 // Keys are the lower-cased, trimmed PNPDeviceID, and lookups must pass the same
                 // form. A second drive with the same key makes Add throw, which the empty catch
                 // swallows and ends the scan early.
-                foreach (ManagementObject wmi_test in sysQuery.Get())
+                foreach (ManagementObject drive in sysQuery.Get())
                 {
-                    string devicename = wmi_test["PNPDeviceID"].ToString().Trim().ToLower();
-                    string modelName = wmi_test["Model"].ToString().Trim().ToLower();
+                    string devicename = drive["PNPDeviceID"].ToString().Trim().ToLower();
+                    string modelName = drive["Model"].ToString().Trim().ToLower();
                     nvmeData.Add(devicename, false);
                     if (devicename.Contains("nvme") || modelName.Contains("nvme"))
                     {
@@ -234,16 +234,16 @@ namespace PCAgent
             {
                 // Service data must be loaded before the SMART merge, because CompareHddValues
                 // adds to pcServiceData.smartData.
-                GetAgentServieData();
+                GetAgentServiceData();
                 GetHDDSMARTInformation();
                 string jsonData = NuGetJsonConverter.SerializeStatusJson(pcServiceData);
                 // The whole file is overwritten with the merged result of old and new readings.
-                using (Logger fileOpen = new Logger(Path.Combine(HttpClientUtility.GetCommonLocationPath(), Utility.GetSmartHDDJsonFilename())))
+                using (Logger logger = new Logger(Path.Combine(HttpClientUtility.GetCommonLocationPath(), Utility.GetSmartHDDJsonFilename())))
                 {
-                    fileOpen.OverWrite(jsonData);
+                    logger.OverWrite(jsonData);
                 }
             }
-            catch (Exception )
+            catch (Exception)
             {
             }
             finally
@@ -265,10 +265,10 @@ namespace PCAgent
             try
             {
                 //Identify the type of device SATA/NVMe
-                var IdentifyManagerObject = new IdentifyManager();
+                var identifyManager = new IdentifyManager();
 
                 Dictionary<string, object> lstattributeData = new Dictionary<string, object>();
-                Dictionary<string, ManagementObject> dictderiveInfo = new Dictionary<string, ManagementObject>();
+                Dictionary<string, ManagementObject> dictDriveInfo = new Dictionary<string, ManagementObject>();
                 var diskQuery = new ManagementObjectSearcher("SELECT * FROM Win32_DiskDrive");
                 //Scanning all the device in the system based on the invalid list
                 foreach (ManagementObject drive in diskQuery.Get())
@@ -283,7 +283,7 @@ namespace PCAgent
                             lstModelAttrDataHDD.Add(GetHddDefaultValues(drive));
                             continue;
                         }
-                        var deviceInfo = IdentifyManagerObject.GetDeviceInfo(drive["PNPDeviceID"].ToString().Trim().ToLower(), drive["Model"].ToString().Trim());
+                        var deviceInfo = identifyManager.GetDeviceInfo(drive["PNPDeviceID"].ToString().Trim().ToLower(), drive["Model"].ToString().Trim());
 
                         // Only NVMe drives that are not reported healthy, or whose health query
                         // failed, are read through SsdSmartHddReader. Every other drive is read
@@ -291,16 +291,16 @@ namespace PCAgent
                         if (!IsDriveHealthy(drive["PNPDeviceID"].ToString().Trim().ToLower()) && deviceInfo.IsNVMeDevice)
                         {
                             //Logic change for NVMe
-                            PCAgent.ACSandNVMeApplication.SsdSmartHddReader nVMeValue = new PCAgent.ACSandNVMeApplication.SsdSmartHddReader();
+                            PCAgent.ACSandNVMeApplication.SsdSmartHddReader nvmeReader = new PCAgent.ACSandNVMeApplication.SsdSmartHddReader();
                             // A failed read adds nothing, so the drive stays missing and is read
                             // again on the next run.
                             lstattributeData = new Dictionary<string, object>();
-                            if (nVMeValue.ReadSmartData(drive["DeviceID"].ToString().Trim()))
+                            if (nvmeReader.ReadSmartData(drive["DeviceID"].ToString().Trim()))
                             {
                                 lstattributeData.Add("devicename", drive["Model"].ToString().Trim());
                                 lstattributeData.Add("deviceid", drive["DeviceID"].ToString().Trim());
-                                SetHddValues(lstattributeData, "temperature", nVMeValue.Temperature);
-                                SetHddValues(lstattributeData, "poweronhourspoh", nVMeValue.PowerOnHours);
+                                SetHddValues(lstattributeData, "temperature", nvmeReader.Temperature);
+                                SetHddValues(lstattributeData, "poweronhourspoh", nvmeReader.PowerOnHours);
                                 lstModelAttrDataHDD.Add(lstattributeData);
                             }
                             continue;
@@ -308,7 +308,7 @@ namespace PCAgent
                         {
                             // Keyed by the lower-cased PNPDeviceID so it can be matched against
                             // the SMART InstanceName below.
-                            dictderiveInfo.Add(drive["PNPDeviceID"].ToString().Trim().ToLower(), drive);
+                            dictDriveInfo.Add(drive["PNPDeviceID"].ToString().Trim().ToLower(), drive);
                         }
                     }
                 }
@@ -322,14 +322,13 @@ namespace PCAgent
                         // InstanceName is the PNPDeviceID plus a "_N" suffix. Cutting at the last
                         // '_' and lower-casing gives the dictionary key, so a name with no '_'
                         // throws and that entry is skipped.
-                        string deriveInfo = strdeviceName.Trim().Substring(0, strdeviceName.Trim().LastIndexOf("_")).ToLower();
-                        if (!dictderiveInfo.Keys.Contains(deriveInfo))
+                        string driveKey = strdeviceName.Trim().Substring(0, strdeviceName.Trim().LastIndexOf("_")).ToLower();
+                        if (!dictDriveInfo.Keys.Contains(driveKey))
                             continue;
-                        string modelName = dictderiveInfo[deriveInfo]["Model"].ToString().Trim();
-                        dictderiveInfo[deriveInfo]["DeviceID"].ToString().Trim();
+                        string modelName = dictDriveInfo[driveKey]["Model"].ToString().Trim();
                         lstattributeData = new Dictionary<string, object>();
-                        lstattributeData.Add("devicename", dictderiveInfo[deriveInfo]["Model"].ToString().Trim());
-                        lstattributeData.Add("deviceid", dictderiveInfo[deriveInfo]["DeviceID"].ToString().Trim());
+                        lstattributeData.Add("devicename", dictDriveInfo[driveKey]["Model"].ToString().Trim());
+                        lstattributeData.Add("deviceid", dictDriveInfo[driveKey]["DeviceID"].ToString().Trim());
                         SmartData smartData = new SmartData((byte[])queryObj.GetPropertyValue("VendorSpecific"));
                         foreach (var smartAttribute in smartData.Attributes)
                         {
@@ -339,10 +338,10 @@ namespace PCAgent
                         }
                         // These helpers overwrite the raw attribute entries with decoded values,
                         // so the order of these calls does not affect the result.
-                        GetDeviceHDDTemperature(lstattributeData, smartData, deriveInfo, modelName);
-                        GetDiviceHDDReadErrorRate(lstattributeData, smartData);
-                        GetDiviceHDDSeekErrorRate(lstattributeData, smartData);
-                        GetDeviceHDDPowerOnHours(lstattributeData, smartData, deriveInfo);
+                        GetDeviceHDDTemperature(lstattributeData, smartData, driveKey, modelName);
+                        GetDeviceHDDReadErrorRate(lstattributeData, smartData);
+                        GetDeviceHDDSeekErrorRate(lstattributeData, smartData);
+                        GetDeviceHDDPowerOnHours(lstattributeData, smartData, driveKey);
                         lstModelAttrDataHDD.Add(lstattributeData);
                     }
                     catch (Exception)
@@ -414,8 +413,8 @@ namespace PCAgent
         private void GetDeviceHDDTemperature(Dictionary<string, object> lstattributeData, SmartData smartData, string deviceName, string modelName)
         {
             // Builds a new IdentifyManager and queries WMI again for every drive.
-            var IdentifyManagerObject = new IdentifyManager();
-            var deviceInfo = IdentifyManagerObject.GetDeviceInfo(deviceName, modelName);
+            var identifyManager = new IdentifyManager();
+            var deviceInfo = identifyManager.GetDeviceInfo(deviceName, modelName);
             long hddValue = defaulthddValue;
             try
             {
@@ -440,16 +439,15 @@ namespace PCAgent
                 SetHddValues(lstattributeData, "temperature", defaulthddValue);
             }
         }
-        private void GetDiviceHDDReadErrorRate(Dictionary<string, object> lstattributeData, SmartData smartData)
+        private void GetDeviceHDDReadErrorRate(Dictionary<string, object> lstattributeData, SmartData smartData)
         {
             long hddValue = defaulthddValue;
 
             try
             {
-                SmartAttribute indexValue = new SmartAttribute();
                 // The match uses a substring of the hex type name, so "01" also matches types such
                 // as 0x10 or 0xC1. The first match in attribute order wins.
-                indexValue = smartData.Attributes.ToList().Find(attr => attr.AttributeType.ToString("X").ToLower().Contains("01"));
+                SmartAttribute indexValue = smartData.Attributes.ToList().Find(attr => attr.AttributeType.ToString("X").ToLower().Contains("01"));
                 // Find returns the default struct when nothing matches, and that is checked here.
                 if (!indexValue.Equals(default(SmartAttribute)))
                 {
@@ -467,13 +465,12 @@ namespace PCAgent
             }
         }
 
-        private void GetDiviceHDDSeekErrorRate(Dictionary<string, object> lstattributeData, SmartData smartData)
+        private void GetDeviceHDDSeekErrorRate(Dictionary<string, object> lstattributeData, SmartData smartData)
         {
             long hddValue = defaulthddValue;
             try
             {
-                SmartAttribute indexValue = new SmartAttribute();
-                indexValue = smartData.Attributes.ToList().Find(attr => attr.AttributeType.ToString("X").ToLower().Contains("07"));
+                SmartAttribute indexValue = smartData.Attributes.ToList().Find(attr => attr.AttributeType.ToString("X").ToLower().Contains("07"));
                 if (!indexValue.Equals(default(SmartAttribute)))
                 {
                     if (indexValue.VendorData != null)
@@ -494,10 +491,9 @@ namespace PCAgent
             long hddValue = defaulthddValue;
             try
             {
-                SmartAttribute indexValue = new SmartAttribute();
                 // As with the read error rate, "09" is a substring match on the hex name, so types
                 // such as 0x90 or 0xE9 can also match.
-                indexValue = smartData.Attributes.ToList().Find(attr => attr.AttributeType.ToString("X").ToLower().Contains("09"));
+                SmartAttribute indexValue = smartData.Attributes.ToList().Find(attr => attr.AttributeType.ToString("X").ToLower().Contains("09"));
                 if (!indexValue.Equals(default(SmartAttribute)))
                 {
                     if (indexValue.VendorData != null)
@@ -560,7 +556,7 @@ namespace PCAgent
         }
 
         //This method will identify the current agent version and no auto update flag in Windows update setting
-        private void GetAgentServieData()
+        private void GetAgentServiceData()
         {
             // Registry values are read only when no JSON file was loaded. Otherwise the values
             // stored in the file are kept.
@@ -623,11 +619,11 @@ namespace PCAgent
                     {
                         // Each installer path is searched until a version is found. "0" means not
                         // found.
-                        foreach (string currenPath in HttpClientUtility.GetWindowsInstallerPath())
+                        foreach (string currentPath in HttpClientUtility.GetWindowsInstallerPath())
                         {
-                            using (PCAgentIDService agentRegistryOpenService3 = new PCAgentIDService(currenPath))
+                            using (PCAgentIDService uninstallRegistry = new PCAgentIDService(currentPath))
                             {
-                                pcServiceData.installer_version = agentRegistryOpenService3.SearchKey("COCORO OFFICE ユーティリティソフトウェア", "DisplayName", "DisplayVersion");
+                                pcServiceData.installer_version = uninstallRegistry.SearchKey("COCORO OFFICE ユーティリティソフトウェア", "DisplayName", "DisplayVersion");
                             }
                             if (!string.IsNullOrEmpty(pcServiceData.installer_version))
                             {

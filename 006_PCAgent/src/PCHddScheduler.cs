@@ -76,9 +76,9 @@ namespace PCAgent
                 return;
             // The schedule time must be "H:m:s". A missing part or a bad number throws and stops
             // scheduling.
-            string[] vs = (AppConfiguration.GetInstance()).PCHddDataInformations.PC_Agent_Service_ScheduleTime.Split(':');
+            string[] time = (AppConfiguration.GetInstance()).PCHddDataInformations.PC_Agent_Service_ScheduleTime.Split(':');
             DateTime now = DateTime.Now;
-            DateTime date = new DateTime(now.Year, now.Month, now.Day, int.Parse(vs[0]), int.Parse(vs[1]), int.Parse(vs[2]));
+            DateTime date = new DateTime(now.Year, now.Month, now.Day, int.Parse(time[0]), int.Parse(time[1]), int.Parse(time[2]));
             TimeSpan ts;
             // If today's time has already passed, the next run is tomorrow at that time. For
             // example, at 10:00 with 09:30 configured, the delay is 23.5 hours.
@@ -97,12 +97,12 @@ namespace PCAgent
         protected bool IsPCHddPosted()
         {
             bool isPosted = false;
-            string[] vs = (AppConfiguration.GetInstance()).PCHddDataInformations.PC_Agent_Service_ScheduleTime.Split(':');
+            string[] time = (AppConfiguration.GetInstance()).PCHddDataInformations.PC_Agent_Service_ScheduleTime.Split(':');
             DateTime now = DateTime.Now;
-            DateTime date = new DateTime(now.Year, now.Month, now.Day, int.Parse(vs[0]), int.Parse(vs[1]), int.Parse(vs[2]));
+            DateTime date = new DateTime(now.Year, now.Month, now.Day, int.Parse(time[0]), int.Parse(time[1]), int.Parse(time[2]));
             // The name follows the pattern PCHDDSMARTData_yyyyMMdd.json using today's date, for
             // example PCHDDSMARTData_20240105.json.
-            var currentdate = string.Format("{0}{1}{2:00}{3:00}.json", "PCHDDSMARTData_", DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day);
+            var currentdate = string.Format("{0}{1}{2:00}{3:00}.json", PCAgentConstants.HDD_LOG_FILE_NAME_PREFIX, DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day);
             // Before today's scheduled time the data counts as posted, so nothing runs early.
             isPosted = (date > System.DateTime.Now);
             if (!isPosted)
@@ -121,16 +121,16 @@ namespace PCAgent
         {
             try
             {
-                var getFiles = Directory.GetFiles(HttpClientUtility.GetCommonLocationPath()).Where(path => Regex.IsMatch(Path.GetFileName(path), HttpClientUtility.GetHDDFilePrefix()));
-                foreach (var fileName in getFiles)
+                var files = Directory.GetFiles(HttpClientUtility.GetCommonLocationPath()).Where(path => Regex.IsMatch(Path.GetFileName(path), HttpClientUtility.GetHDDFilePrefix()));
+                foreach (var fileName in files)
                 {
                     string dateInfo = Path.GetFileNameWithoutExtension(fileName);
                     // The date is the text after the last '_'. Names that do not parse are
                     // skipped.
-                    string myinfo = dateInfo.Substring(dateInfo.LastIndexOf('_') + 1);
+                    string dateText = dateInfo.Substring(dateInfo.LastIndexOf('_') + 1);
                     try
                     {
-                        var fileCreated = DateTime.ParseExact(myinfo, "yyyyMMdd", CultureInfo.InvariantCulture).Date;
+                        var fileCreated = DateTime.ParseExact(dateText, "yyyyMMdd", CultureInfo.InvariantCulture).Date;
                         // Deletes files dated 5 or more days ago. For example, on the 10th a file
                         // from the 5th is removed.
                         if (fileCreated <= System.DateTime.Now.Date.AddDays(-5))
@@ -195,14 +195,14 @@ namespace PCAgent
         {
             try
             {
-                var getFiles = Directory.GetFiles(HttpClientUtility.GetCommonLocationPath()).Where(path => Regex.IsMatch(Path.GetFileName(path), HttpClientUtility.GetPollingFilePrefix()));
-                foreach (var fileName in getFiles)
+                var files = Directory.GetFiles(HttpClientUtility.GetCommonLocationPath()).Where(path => Regex.IsMatch(Path.GetFileName(path), HttpClientUtility.GetPollingFilePrefix()));
+                foreach (var fileName in files)
                 {
                     string dateInfo = Path.GetFileNameWithoutExtension(fileName);
-                    string myinfo = dateInfo.Substring(dateInfo.LastIndexOf('_') + 1);
+                    string dateText = dateInfo.Substring(dateInfo.LastIndexOf('_') + 1);
                     try
                     {
-                        var fileCreated = DateTime.ParseExact(myinfo, "yyyyMMdd", CultureInfo.InvariantCulture).Date;
+                        var fileCreated = DateTime.ParseExact(dateText, "yyyyMMdd", CultureInfo.InvariantCulture).Date;
                         // Same rule with a 60-day limit: a file dated exactly 60 days ago is
                         // deleted.
                         if (fileCreated <= System.DateTime.Now.Date.AddDays(-60))

@@ -86,13 +86,13 @@ namespace PCAgent
 
             state = scheduleDate > DateTime.Now;
 
-            using (PCAgentIDService printLogService = new PCAgentIDService(Registry.LocalMachine, HttpClientUtility.GetCurrentUserRegPath()))
+            using (PCAgentIDService idService = new PCAgentIDService(Registry.LocalMachine, HttpClientUtility.GetCurrentUserRegPath()))
             {
                 if (scheduleDate <= DateTime.Now)
                 {
-                    if (printLogService.IsKeyExists(PCAgentIDType.printcountlogs_read.ToString()))
+                    if (idService.IsKeyExists(PCAgentIDType.printcountlogs_read.ToString()))
                     {
-                        var jsonString = printLogService.GetValue(PCAgentIDType.printcountlogs_read.ToString()).ToString();
+                        var jsonString = idService.GetValue(PCAgentIDType.printcountlogs_read.ToString()).ToString();
                         var message = NuGetJsonConverter.DeserializeJsonstring<PostMessageUpdated>(jsonString);
                         // Yesterday is the last full day a run can cover, so a stored date of
                         // yesterday means the catch-up is complete.
@@ -174,16 +174,16 @@ namespace PCAgent
         /// </summary>
         private void ValidateLastUpdateLogTime()
         {
-            using (PCAgentIDService printLogService = new PCAgentIDService(Registry.LocalMachine, HttpClientUtility.GetCurrentUserRegPath()))
+            using (PCAgentIDService idService = new PCAgentIDService(Registry.LocalMachine, HttpClientUtility.GetCurrentUserRegPath()))
             {
-                if (printLogService.IsKeyExists(PCAgentIDType.printcountlogs_read.ToString()))
+                if (idService.IsKeyExists(PCAgentIDType.printcountlogs_read.ToString()))
                 {
-                    var jsonString = printLogService.GetValue(PCAgentIDType.printcountlogs_read.ToString()).ToString();
+                    var jsonString = idService.GetValue(PCAgentIDType.printcountlogs_read.ToString()).ToString();
                     var message = NuGetJsonConverter.DeserializeJsonstring<PostMessageUpdated>(jsonString);
                     if (message.LoggedTime.Date > DateTime.Now.Date)
                     {
                         message.LoggedTime = DateTime.Now.AddDays(-1);
-                        printLogService.SetValue(PCAgentIDType.printcountlogs_read.ToString(), NuGetJsonConverter.SerializeStatusJson(message));
+                        idService.SetValue(PCAgentIDType.printcountlogs_read.ToString(), NuGetJsonConverter.SerializeStatusJson(message));
                     }
                 }
             }

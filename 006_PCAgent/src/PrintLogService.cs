@@ -43,11 +43,11 @@ namespace PCAgent
             {
                 var message = new PostMessageUpdated { LoggedTime = DateTime.Now.AddDays(-1) };
 
-                using (PCAgentIDService printLogService = new PCAgentIDService(Registry.LocalMachine, HttpClientUtility.GetCurrentUserRegPath()))
+                using (PCAgentIDService idService = new PCAgentIDService(Registry.LocalMachine, HttpClientUtility.GetCurrentUserRegPath()))
                 {
-                    if (printLogService.IsKeyExists(PCAgentIDType.printcountlogs_read.ToString()))
+                    if (idService.IsKeyExists(PCAgentIDType.printcountlogs_read.ToString()))
                     {
-                        var jsonString = printLogService.GetValue(PCAgentIDType.printcountlogs_read.ToString()).ToString();
+                        var jsonString = idService.GetValue(PCAgentIDType.printcountlogs_read.ToString()).ToString();
 
                         message = NuGetJsonConverter.DeserializeJsonstring<PostMessageUpdated>(jsonString);
                         // The stored time is the last day already written, so processing resumes
@@ -93,7 +93,7 @@ namespace PCAgent
                 string printlogDate = $"{fromDate.Year}-{fromDate.Month:00}-{fromDate.Day:00}T00:00:00.000000000Z";
                 string toprintlogDate = $"{toDate.Year}-{toDate.Month:00}-{toDate.Day:00}T00:00:00.000000000Z";
 
-                string filename = $"{PCAgentConstants.PRINT_COUNT_LOG_FILE_NAME_PREFIX}{fromDate.Year}{fromDate.Month:00}{fromDate.Day:00}{".json"}";
+                string filename = $"{PCAgentConstants.PRINT_COUNT_LOG_FILE_NAME_PREFIX}{fromDate.Year}{fromDate.Month:00}{fromDate.Day:00}.json";
                 string filepath = Path.Combine(HttpClientUtility.GetCommonLocationPath(), filename);
 
                 if (File.Exists(filepath))
@@ -140,34 +140,34 @@ namespace PCAgent
                         continue;
                     }
 
-                    object JobId = evtRecord.Properties[0].Value;
+                    object jobId = evtRecord.Properties[0].Value;
                     int processid = evtRecord.ProcessId.Value;
                     int threadid = evtRecord.ThreadId.Value;
 
                     printLogData.printer_driver_name = evtRecord.Properties[3].Value.ToString();
 
 
-                    using EventLogReader eventLogReader = new EventLogReader(new EventLogQuery("Microsoft-Windows-PrintService/Operational", PathType.LogName, "*[System[(EventID = 805)]] and *[UserData[RenderJobDiag[(JobId = " + JobId + ")]]] and *[System/Execution/@ProcessID = " + processid + "] and *[System/Execution/@ThreadID = " + threadid + "] "));
+                    using EventLogReader eventLogReader = new EventLogReader(new EventLogQuery("Microsoft-Windows-PrintService/Operational", PathType.LogName, "*[System[(EventID = 805)]] and *[UserData[RenderJobDiag[(JobId = " + jobId + ")]]] and *[System/Execution/@ProcessID = " + processid + "] and *[System/Execution/@ThreadID = " + threadid + "] "));
 
                     // Parse events.
                     EventRecord eventRecord = null;
 
                     while ((eventRecord = eventLogReader.ReadEvent()) != null)
                     {
-                        string xmlString = eventRecord.ToXml().ToString();
+                        string xmlString = eventRecord.ToXml();
 
                         // copies
-                        Regex pattern2 = new Regex(@"<Color>(\d+)</Color>");
-                        Match match2 = pattern2.Match(xmlString);
-                        if (match2.Success)
+                        Regex colorpattern = new Regex(@"<Color>(\d+)</Color>");
+                        Match colorMatch = colorpattern.Match(xmlString);
+                        if (colorMatch.Success)
                         {
                             // Color value 2 stores copies in mono, and any other value stores them
                             // in color. The count is later multiplied into the opposite total, as
                             // the assignments below show.
-                            if (Convert.ToInt32(match2.Groups[1].Value) == 2)
+                            if (Convert.ToInt32(colorMatch.Groups[1].Value) == 2)
                             {
-                                Regex cpypattern1 = new Regex(@"<Copies>(\d+)</Copies>");
-                                Match copyvalue = cpypattern1.Match(xmlString);
+                                Regex cpypattern = new Regex(@"<Copies>(\d+)</Copies>");
+                                Match copyvalue = cpypattern.Match(xmlString);
                                 if (copyvalue.Success)
                                 {
                                     mono = Convert.ToInt32(copyvalue.Groups[1].Value);
@@ -176,8 +176,8 @@ namespace PCAgent
                             }
                             else
                             {
-                                Regex cpypattern1 = new Regex(@"<Copies>(\d+)</Copies>");
-                                Match copyvalue = cpypattern1.Match(xmlString);
+                                Regex cpypattern = new Regex(@"<Copies>(\d+)</Copies>");
+                                Match copyvalue = cpypattern.Match(xmlString);
                                 if (copyvalue.Success)
                                 {
                                     color = Convert.ToInt32(copyvalue.Groups[1].Value);
@@ -185,35 +185,35 @@ namespace PCAgent
                             }
                         }
                         Regex copypattern = new Regex(@"<Copies>(\d+)</Copies>");
-                        Match match1 = copypattern.Match(xmlString);
-                        if (match1.Success)
+                        Match copiesMatch = copypattern.Match(xmlString);
+                        if (copiesMatch.Success)
                         {
-                            printLogData.copies = Convert.ToInt32(match1.Groups[1].Value);
+                            printLogData.copies = Convert.ToInt32(copiesMatch.Groups[1].Value);
                         }
 
                         Regex qualitypattern = new Regex(@"<Quality>(\d+)</Quality>");
-                        Match match3 = qualitypattern.Match(xmlString);
-                        if (match3.Success)
+                        Match qualityMatch = qualitypattern.Match(xmlString);
+                        if (qualityMatch.Success)
                         {
-                            printLogData.quality = Convert.ToInt32(match3.Groups[1].Value);
+                            printLogData.quality = Convert.ToInt32(qualityMatch.Groups[1].Value);
                         }
 
                         Regex jobsizepattern = new Regex(@"<GdiJobSize>(\d+)</GdiJobSize>");
-                        Match match4 = jobsizepattern.Match(xmlString);
-                        if (match4.Success)
+                        Match jobsizeMatch = jobsizepattern.Match(xmlString);
+                        if (jobsizeMatch.Success)
                         {
-                            printLogData.job_size = Convert.ToInt32(match4.Groups[1].Value);
+                            printLogData.job_size = Convert.ToInt32(jobsizeMatch.Groups[1].Value);
                         }
 
                         Regex icmmethodpattern = new Regex(@"<ICMMethod>(\d+)</ICMMethod>");
-                        Match match5 = icmmethodpattern.Match(xmlString);
-                        if (match5.Success)
+                        Match icmmethodMatch = icmmethodpattern.Match(xmlString);
+                        if (icmmethodMatch.Success)
                         {
-                            printLogData.icm_method = Convert.ToInt32(match5.Groups[1].Value);
+                            printLogData.icm_method = Convert.ToInt32(icmmethodMatch.Groups[1].Value);
                         }
                     }
 
-                    using EventLogReader osEvtLogReader = new EventLogReader(new EventLogQuery("Microsoft-Windows-PrintService/Operational", PathType.LogName, "*[System[(EventID = 307)]] and *[UserData[DocumentPrinted[(Param1 = " + JobId + ")]]] and *[System/Execution/@ProcessID = " + processid + "] and *[System/Execution/@ThreadID = " + threadid + "]"));
+                    using EventLogReader osEvtLogReader = new EventLogReader(new EventLogQuery("Microsoft-Windows-PrintService/Operational", PathType.LogName, "*[System[(EventID = 307)]] and *[UserData[DocumentPrinted[(Param1 = " + jobId + ")]]] and *[System/Execution/@ProcessID = " + processid + "] and *[System/Execution/@ThreadID = " + threadid + "]"));
 
                     // Parse events.
                     EventRecord osEventRecord = null;
@@ -231,11 +231,11 @@ namespace PCAgent
                         // User SID and user name are stored only as SHA-256 hashes.
                         printLogData.user_id = HttpClientUtility.ComputeSha256Hash(osEventRecord.UserId.Value.ToString());
                         printLogData.pc_username = HttpClientUtility.ComputeSha256Hash(osEventRecord.Properties[2].Value.ToString());
-                        printLogData.computer_name = osEventRecord.MachineName.ToString();
+                        printLogData.computer_name = osEventRecord.MachineName;
                         printLogData.print_time = osEventRecord.TimeCreated.Value.ToUniversalTime();
 
                         Regex count = new Regex(@"<Param8>(\d+)</Param8>");
-                        Match counts = count.Match(osEventRecord.ToXml().ToString());
+                        Match counts = count.Match(osEventRecord.ToXml());
                         if (counts.Success)
                         {
                             total_jobpage_count = Convert.ToInt32(counts.Groups[1].Value);
@@ -267,7 +267,7 @@ namespace PCAgent
                         // sequence of concatenated JSON objects, not a single array.
                         File.AppendAllText(filepath, NuGetJsonConverter.SerializeStatusJson(printLogData));
                         // Grant read access to everyone
-                        FileSystemAccessRule accessRle = new FileSystemAccessRule(new NTAccount("everyone"), FileSystemRights.Read, AccessControlType.Allow);
+                        FileSystemAccessRule accessRule = new FileSystemAccessRule(new NTAccount("everyone"), FileSystemRights.Read, AccessControlType.Allow);
 
                         try
                         {
@@ -275,7 +275,7 @@ namespace PCAgent
                             FileSecurity fileSecurity = File.GetAccessControl(filepath);
                             // Adds an Everyone read rule on every append, so the service account's
                             // files can be read by other processes.
-                            fileSecurity.AddAccessRule(accessRle);
+                            fileSecurity.AddAccessRule(accessRule);
                             File.SetAccessControl(filepath, fileSecurity);
                         }
                         catch (PlatformNotSupportedException)
@@ -285,11 +285,11 @@ namespace PCAgent
                     }
 
                 }
-                using (PCAgentIDService printLogService = new PCAgentIDService(Registry.LocalMachine, HttpClientUtility.GetCurrentUserRegPath()))
+                using (PCAgentIDService idService = new PCAgentIDService(Registry.LocalMachine, HttpClientUtility.GetCurrentUserRegPath()))
                 {
                     var message = NuGetJsonConverter.SerializeStatusJson(new PostMessageUpdated { LoggedTime = fromDate });
 
-                    printLogService.SetValue(PCAgentIDType.printcountlogs_read.ToString(), message);
+                    idService.SetValue(PCAgentIDType.printcountlogs_read.ToString(), message);
                 }
             }
             catch (Exception ex)

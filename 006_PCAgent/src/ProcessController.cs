@@ -43,14 +43,14 @@ namespace PCAgent
                     {
                         // A device that fails, or that has neither ATA attributes nor an NVMe
                         // health log, is left out of the result.
-                        var iResult = GetSmartHddData(item.name);
-                        if (iResult == null)
+                        var smartHddInfo = GetSmartHddData(item.name);
+                        if (smartHddInfo == null)
                         {
                             continue;
                         }
-                        if (iResult.ata_smart_attributes != null || iResult.nvme_smart_health_information_log != null)
+                        if (smartHddInfo.ata_smart_attributes != null || smartHddInfo.nvme_smart_health_information_log != null)
                         {
-                            result.Add(iResult);
+                            result.Add(smartHddInfo);
                         }
                     }
                     catch (Exception ex)
@@ -155,11 +155,11 @@ namespace PCAgent
                         var prop = properties[i];
                         try
                         {
-                            var temp = prop.GetCustomAttribute<HDDSmartDataAttribute>();
+                            var attribute = prop.GetCustomAttribute<HDDSmartDataAttribute>();
 
                             if (prop.Name.Equals(Constants.device_name))
                             {
-                                prop.SetValue(pcServiceData.smartData[dataItemIndex], key_value[temp.AttributeName]);
+                                prop.SetValue(pcServiceData.smartData[dataItemIndex], key_value[attribute.AttributeName]);
                             }
                             else if (prop.Name.Equals(Constants.device_id))
                             {
@@ -167,7 +167,7 @@ namespace PCAgent
                             }
                             else
                             {
-                                prop.SetValue(pcServiceData.smartData[dataItemIndex], key_value[temp.AttributeName].Replace("\"", "").GetConvertedValue());
+                                prop.SetValue(pcServiceData.smartData[dataItemIndex], key_value[attribute.AttributeName].Replace("\"", "").GetConvertedValue());
                             }
                         }
                         catch (Exception ex)
@@ -182,10 +182,10 @@ namespace PCAgent
             using (var pcAgentIDService = new PCAgentIDService(RegistryHive.LocalMachine, HttpClientUtility.GetWindowsUpdateLocationPath()))
             {
                 var auoptions = pcAgentIDService.GetValue(Constants.AUOptions)?.ToString();
-                var nonoauto = pcAgentIDService.GetValue(Constants.NoAutoUpdate)?.ToString();
+                var noautoupdate = pcAgentIDService.GetValue(Constants.NoAutoUpdate)?.ToString();
 
                 pcServiceData.auto_update_options = !string.IsNullOrEmpty(auoptions) ? auoptions : pcServiceData.auto_update_options;
-                pcServiceData.no_auto_update = !string.IsNullOrEmpty(nonoauto) ? nonoauto : pcServiceData.no_auto_update;
+                pcServiceData.no_auto_update = !string.IsNullOrEmpty(noautoupdate) ? noautoupdate : pcServiceData.no_auto_update;
             }
 
             using (var pcAgentIDService = new PCAgentIDService(RegistryHive.LocalMachine, HttpClientUtility.GetAutoLogonRegPath()))
