@@ -20,7 +20,7 @@ namespace Downloader
     {
         string m_version = "";
         string m_pcportal_path = "";
-        string m_downloaded_instller_path = "";
+        string m_downloaded_installer_path = "";
         string m_download_url = "";
         string m_downloadPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\lanvano-office\\appdownload_install";
         string m_downloadHashURL = "";
@@ -301,7 +301,7 @@ namespace Downloader
                         return;
                     }
 
-                    this.m_downloaded_instller_path = installer_path;
+                    this.m_downloaded_installer_path = installer_path;
                     this.Invoke(new DelegateDownloadFinished(DownloadFinished), installer_path);
                 });
             }
@@ -567,7 +567,7 @@ namespace Downloader
                     {
                         labelPrompt.Text = resourceManager.GetString("installingNewAppText");
                     }));
-                    await process_update_install(m_downloaded_instller_path);
+                    await process_update_install(m_downloaded_installer_path);
 
                     this.Invoke(new DelegateUIUpdate(ProcessUpdateInstallFinished));
                 });
@@ -598,12 +598,12 @@ namespace Downloader
         }
 
         ///function to install the ne wapplication.
-        async Task<bool> process_update_install(string m_installer_path)
+        async Task<bool> process_update_install(string installer_path)
         {
             try
             {
                 System.Diagnostics.Process process = new System.Diagnostics.Process();
-                process.StartInfo.FileName = m_installer_path;
+                process.StartInfo.FileName = installer_path;
                 process.StartInfo.Arguments = "";
                 process.Start();
 

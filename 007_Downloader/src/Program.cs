@@ -13,18 +13,18 @@ namespace Downloader
         [STAThread]
         static void Main(string[] args)
         {
-            bool m_isNewInstance = false;
+            bool isNewInstance = false;
 
             try
             {
-                m_isNewInstance = mutex.WaitOne(0, true);
+                isNewInstance = mutex.WaitOne(0, true);
             }
             catch (AbandonedMutexException)
             {
-                m_isNewInstance = true;
+                isNewInstance = true;
             }
 
-            if (!m_isNewInstance)
+            if (!isNewInstance)
             {
                 return;
             }
