@@ -8,14 +8,13 @@ namespace Authenticator
         {
             try
             {
-                var wrapper = new MprWrapper();
                 // With no argument this throws IndexOutOfRangeException, which the catch below
                 // reports like any other error.
                 string remotePath = args[0];
                 string localPath = "";
                 // The constructor does all the work and throws on any failure, so reaching the
                 // next line means success.
-                var connector = new MprWrapper.Connector(remotePath, localPath);
+                new MprWrapper.Connector(remotePath, localPath);
                 Console.WriteLine("Connection and Explorer open successfully.");
             }
             catch (Exception ex)
