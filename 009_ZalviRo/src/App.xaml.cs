@@ -62,7 +62,7 @@ namespace ZalviRo
 
         private void SendPCStatusParams(bool isActive = false)
         {
-            string[] arguments= new List<string>() { "-sendpcstatus", "-sendprintcountstatus", "-senddisplaystatus", "-sessionChange" }.ToArray();
+            string[] arguments = { "-sendpcstatus", "-sendprintcountstatus", "-senddisplaystatus", "-sessionChange" };
             pcAgentCtrl.InvokeAgent(arguments, isActive);
         }
 

@@ -15,7 +15,7 @@ namespace ZalviRo
         public delegate void ClientProcessCompleted(PCItemsPostController pCStatusClientController);
         public event ClientProcessCompleted ClientProcessCompletedEvent;
         private int trialIndex;
-        private int jsontrailIndex;
+        private int jsontrialIndex;
         /// <summary>
         /// A transient failure is retried until trialIndex passes 3, so there are up to five
         /// attempts in all.
@@ -24,7 +24,7 @@ namespace ZalviRo
         private int minrandom = 10;
         private int maxrandom = 30;
         /// <summary>
-        /// A missing data file is retried until jsontrailIndex passes 6, after which the post is
+        /// A missing data file is retried until jsontrialIndex passes 6, after which the post is
         /// forced through as valid.
         /// </summary>
         private int jsonMaxtrialIndex = 6;
@@ -59,7 +59,7 @@ namespace ZalviRo
                 Implementations.PostLogValidateState postLogState = pcpostAsyncObj.GetPostState();
                 // After the file retries run out, the file check is bypassed and a post is
                 // attempted anyway.
-                postLogState = jsontrailIndex > jsonMaxtrialIndex ? Implementations.PostLogValidateState.IsValid : postLogState ;
+                postLogState = jsontrialIndex > jsonMaxtrialIndex ? Implementations.PostLogValidateState.IsValid : postLogState;
 
                 switch (postLogState)
                 {
@@ -76,7 +76,7 @@ namespace ZalviRo
                             response = await pcpostAsyncObj.PostAsync();
                         }
 
-                        if (200 == response.StatusCode)
+                        if (HttpClientUtility.SUCCESSFULL_STATUS_CODE == response.StatusCode)
                         {
                             pcpostAsyncObj.LogStatusCodeOKMessage(response);
                             if (pcpostAsyncObj.IsPCLogPosted())
@@ -91,7 +91,7 @@ namespace ZalviRo
                                 ScheduleTime(0, 1, 0, Implementations.PostLogValidateState.Internet_Connection_Down);
                             }
                         }
-                        else if (401 == response.StatusCode)
+                        else if (HttpClientUtility.INVALID_USER == response.StatusCode)
                         {
                             // 401 ends the cycle with no retry, since repeating the same
                             // credentials will not succeed.
@@ -119,9 +119,9 @@ namespace ZalviRo
                     case Implementations.PostLogValidateState.HddFile_Unavailable:
                         // Close to midnight the file wait drops to 1 minute, and the next line
                         // then pushes the counter past its limit.
-                        int filepath_delayInMinutes = IsCalenderChanged() ? 1 : 60;
-                        ScheduleTime(jsontrailIndex, jsonMaxtrialIndex, filepath_delayInMinutes, postLogState);
-                        jsontrailIndex = IsCalenderChanged() ? jsonMaxtrialIndex + 1 : jsontrailIndex + 1;
+                        int filepath_delayInMinutes = IsCalenderChanged() ? HttpClientUtility.HDD_FORCEFULL_DEALY : HttpClientUtility.HDD_SCHEDULE_DELAY;
+                        ScheduleTime(jsontrialIndex, jsonMaxtrialIndex, filepath_delayInMinutes, postLogState);
+                        jsontrialIndex = IsCalenderChanged() ? jsonMaxtrialIndex + 1 : jsontrialIndex + 1;
                         break;
                     case Implementations.PostLogValidateState.No_File_Exists:
                         StopProcess();
@@ -185,9 +185,9 @@ namespace ZalviRo
         /// </summary>
         private bool IsCalenderChanged()
         {
-            DateTime dt_0 = DateTime.Now.Date;
-            DateTime dt_1 = DateTime.Now.AddHours(1);
-            return dt_0 != dt_1.Date;
+            DateTime today = DateTime.Now.Date;
+            DateTime inOneHour = DateTime.Now.AddHours(1);
+            return today != inOneHour.Date;
         }
     }
 }

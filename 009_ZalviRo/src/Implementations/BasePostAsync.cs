@@ -100,7 +100,7 @@ namespace ZalviRo.Implementations
         /// Overload for posters that take a final-attempt flag; the base returns null, so callers
         /// must use an override.
         /// </summary>
-        public virtual Task<PostModel> PostAsync(Boolean ismaxTrailPosted = false)
+        public virtual Task<PostModel> PostAsync(Boolean ismaxTrialPosted = false)
         {
             return null; // only for implemention
         }

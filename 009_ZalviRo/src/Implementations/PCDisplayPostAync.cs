@@ -121,10 +121,10 @@ namespace ZalviRo.Implementations
         {
             try
             {
-                string Value = APIConnector.NuGetJsonConverter.SerializeStatusJson(new PostMessageUpdated() { LoggedTime = (responseMdl as DisplayPostmodel).loggedTime });
+                string value = APIConnector.NuGetJsonConverter.SerializeStatusJson(new PostMessageUpdated() { LoggedTime = (responseMdl as DisplayPostmodel).loggedTime });
                 using (PCAgentIDService regServiceObj = new PCAgentIDService(Registry.CurrentUser, HttpClientUtility.GetCurrentUserRegPath()))
                 {
-                    regServiceObj.SetValue(PCAgentIDType.displaylog_updated.ToString(), Value);
+                    regServiceObj.SetValue(PCAgentIDType.displaylog_updated.ToString(), value);
                 }
                 // The log file is deleted only after the registry write succeeds, as both share
                 // one try block.
@@ -146,12 +146,12 @@ namespace ZalviRo.Implementations
             {
                 if (regServiceObj.IsKeyExists(PCAgentIDType.displaylog_updated.ToString()))
                 {
-                    DateTime todayDate = DateTime.Now.AddDays(-1);
+                    DateTime yesterdayDate = DateTime.Now.AddDays(-1);
                     PostMessageUpdated displayInfo = NuGetJsonConverter.DeserializeJsonstring<PostMessageUpdated>((regServiceObj.GetValue(PCAgentIDType.displaylog_updated.ToString())).ToString());
                     // Posted if the saved date is today or later, or is exactly yesterday at
                     // 23:59:59.
                     returnVal = (displayInfo.LoggedTime.Date >= DateTime.Now.Date
-                        || (displayInfo.LoggedTime.Year == todayDate.Year && displayInfo.LoggedTime.Month == todayDate.Month && displayInfo.LoggedTime.Day == todayDate.Day
+                        || (displayInfo.LoggedTime.Year == yesterdayDate.Year && displayInfo.LoggedTime.Month == yesterdayDate.Month && displayInfo.LoggedTime.Day == yesterdayDate.Day
                         && 23 == displayInfo.LoggedTime.Hour && 59 == displayInfo.LoggedTime.Minute && 59 == displayInfo.LoggedTime.Second));
                 }
             }

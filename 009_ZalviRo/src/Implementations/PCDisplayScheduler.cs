@@ -65,17 +65,17 @@ namespace ZalviRo.Implementations
         void InitializeScheduler()
         {
             if (!schedulerStatus) return;
-            string[] scheduleTime = AppConfiguration.GetInstance().PCStatus.ScheduleTime.Split(':');
+            string[] time = AppConfiguration.GetInstance().PCStatus.ScheduleTime.Split(':');
             // ScheduleTime must be "H:m:s" with three numeric parts, or Split/int.Parse throws
             // here.
-            var scheduletime = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, int.Parse(scheduleTime[0]), int.Parse(scheduleTime[1]), int.Parse(scheduleTime[2]));
+            var scheduledTime = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, int.Parse(time[0]), int.Parse(time[1]), int.Parse(time[2]));
             TimeSpan timeSpan;
             // If today's slot has already passed, wait for the same time tomorrow; with a schedule
             // of 02:00:00 at 10:00, the delay is 16 hours.
-            if (scheduletime > DateTime.Now)
-                timeSpan = scheduletime - DateTime.Now;
+            if (scheduledTime > DateTime.Now)
+                timeSpan = scheduledTime - DateTime.Now;
             else
-                timeSpan = scheduletime.AddDays(1) - DateTime.Now;
+                timeSpan = scheduledTime.AddDays(1) - DateTime.Now;
             // The continuation re-enters InvokePCDisplayPost, which checks schedulerStatus, so a
             // stop during the wait ends the chain.
             Task.Delay(timeSpan).ContinueWith((x) =>

@@ -27,8 +27,8 @@ namespace ZalviRo.Implementations
             {
                 // The payload is a copy of the supplied UserLogInfo stamped with host name,
                 // current time and registry identifiers.
-                UserLogInfo obj = GetPostDataObject() as UserLogInfo;
-                response = await GetHttpClient(AppConfiguration.GetInstance().PCOperational).PostAsync<PostModel>(obj);
+                UserLogInfo userLogInfo = GetPostDataObject() as UserLogInfo;
+                response = await GetHttpClient(AppConfiguration.GetInstance().PCOperational).PostAsync<PostModel>(userLogInfo);
             }
             catch (Exception)
             {

@@ -33,7 +33,7 @@ namespace ZalviRo.Implementations
                 PostModel responseMdl = await postAsync.PostAsync();
                 // Only 200 counts as success; any other code, including 585, goes down the error
                 // path.
-                if (200 == responseMdl.StatusCode)
+                if (HttpClientUtility.SUCCESSFULL_STATUS_CODE == responseMdl.StatusCode)
                 {
                     postAsync.LogStatusCodeOKMessage(responseMdl);
                     return;

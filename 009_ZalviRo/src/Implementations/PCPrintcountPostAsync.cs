@@ -49,17 +49,17 @@ namespace ZalviRo.Implementations
                 if (printcountmodelData.lstprintinfo.Count == 0)
                 {
                     File.Delete(printcountmodelData.loggedFileName);
-                    return (response = new DisplayPostmodel(ErrorCode, "empty log", printcountmodelData.loggedDate));
+                    return new DisplayPostmodel(ErrorCode, "empty log", printcountmodelData.loggedDate);
                 }
-                var httpClient =  GetHttpClient(AppConfiguration.GetInstance().PCStatus);
+                var httpClient = GetHttpClient(AppConfiguration.GetInstance().PCStatus);
                 // Starts after the record matching the stored logged date, skipping records
                 // already sent.
-                for (int dispIndex = startingIndex; dispIndex < printcountmodelData.lstprintinfo.Count; dispIndex++)
+                for (int printIndex = startingIndex; printIndex < printcountmodelData.lstprintinfo.Count; printIndex++)
                 {
-                    printcountmodelData.lstprintinfo[dispIndex].tenant_id = printcountmodelData.tenantId;
-                    printcountmodelData.lstprintinfo[dispIndex].pcagent_version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
-                    response = await  httpClient.PostAsync<PostModel>(printcountmodelData.lstprintinfo[dispIndex]);
-                    response = new DisplayPostmodel(response, printcountmodelData.lstprintinfo[dispIndex].print_time);
+                    printcountmodelData.lstprintinfo[printIndex].tenant_id = printcountmodelData.tenantId;
+                    printcountmodelData.lstprintinfo[printIndex].pcagent_version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
+                    response = await httpClient.PostAsync<PostModel>(printcountmodelData.lstprintinfo[printIndex]);
+                    response = new DisplayPostmodel(response, printcountmodelData.lstprintinfo[printIndex].print_time);
                     // Stops at the first response other than 200; earlier records have already had
                     // their timestamp saved, so the next run resumes from the failed one.
                     if (StatusCode != response.StatusCode) break;
@@ -157,7 +157,7 @@ namespace ZalviRo.Implementations
         public override PostLogValidateState GetPostState()
         {
             // Waits five seconds before checking state.
-            WaitToExecute(00, NoOfSeconds);
+            WaitToExecute(NoOfMinutes, NoOfSeconds);
             var response = base.GetPostState();
             // The file check only runs when the base state is valid; otherwise the base result is
             // returned unchanged.

@@ -53,15 +53,15 @@ namespace ZalviRo.Implementations
         void InitializeScheduler()
         {
             if (!schedulerStatus) return;
-            string[] scheduleTime = AppConfiguration.GetInstance().PCStatus.ScheduleTime.Split(':');
+            string[] time = AppConfiguration.GetInstance().PCStatus.ScheduleTime.Split(':');
             // Uses the PCStatus schedule time, the same setting as the display and session
             // schedulers.
-            var scheduletime = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, int.Parse(scheduleTime[0]), int.Parse(scheduleTime[1]), int.Parse(scheduleTime[2]));
+            var scheduledTime = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, int.Parse(time[0]), int.Parse(time[1]), int.Parse(time[2]));
             TimeSpan timeSpan;
-            if (scheduletime > DateTime.Now)
-                timeSpan = scheduletime - DateTime.Now;
+            if (scheduledTime > DateTime.Now)
+                timeSpan = scheduledTime - DateTime.Now;
             else
-                timeSpan = scheduletime.AddDays(1) - DateTime.Now;
+                timeSpan = scheduledTime.AddDays(1) - DateTime.Now;
             // The continuation re-enters InvokePCPrintcountPost, which returns early once
             // StopScheduler has cleared schedulerStatus.
             Task.Delay(timeSpan).ContinueWith((x) =>

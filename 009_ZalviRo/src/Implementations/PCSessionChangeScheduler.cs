@@ -62,15 +62,15 @@ namespace ZalviRo.Implementations
         void InitializeScheduler()
         {
             if (!schedulerStatus) return;
-            string[] scheduleTime = AppConfiguration.GetInstance().PCStatus.ScheduleTime.Split(':');
+            string[] time = AppConfiguration.GetInstance().PCStatus.ScheduleTime.Split(':');
             // ScheduleTime must have three numeric colon-separated parts, or this throws.
-            var scheduletime = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, int.Parse(scheduleTime[0]), int.Parse(scheduleTime[1]), int.Parse(scheduleTime[2]));
+            var scheduledTime = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, int.Parse(time[0]), int.Parse(time[1]), int.Parse(time[2]));
             TimeSpan timeSpan;
             // If the time has passed today, the next run is tomorrow at the same time.
-            if (scheduletime > DateTime.Now)
-                timeSpan = scheduletime - DateTime.Now;
+            if (scheduledTime > DateTime.Now)
+                timeSpan = scheduledTime - DateTime.Now;
             else
-                timeSpan = scheduletime.AddDays(1) - DateTime.Now;
+                timeSpan = scheduledTime.AddDays(1) - DateTime.Now;
             Task.Delay(timeSpan).ContinueWith((x) =>
             {
                 InvokeLoginlogoutPost();

@@ -39,13 +39,13 @@ namespace ZalviRo.Implementations
         /// <summary>
         /// Any exception is swallowed and reported as a PostModel with StatusCode 585.
         /// </summary>
-        public override async System.Threading.Tasks.Task<PostModel> PostAsync(bool maxtrailExceedStatus = false)
+        public override async System.Threading.Tasks.Task<PostModel> PostAsync(bool maxtrialExceedStatus = false)
         {
             try
             {
                 // Set before GetPostDataObject runs, because that method reads this flag to choose
                 // the cpu_name fallback.
-                isMaxtrialExceed = maxtrailExceedStatus;
+                isMaxtrialExceed = maxtrialExceedStatus;
                 PCModelItems pcItemsModel = this.GetPostDataObject() as PCModelItems;
 
                 // An empty PostModel is returned here, so callers see no status code and nothing
@@ -72,19 +72,19 @@ namespace ZalviRo.Implementations
             var pcItemsModel = new PCModelItems();
             try
             {
-                var PcItems = ((IPCItemsInfo)postData).GetPCItems() as Dictionary<string, object>;
+                var pcItems = ((IPCItemsInfo)postData).GetPCItems() as Dictionary<string, object>;
                 // Map all other properties
                 foreach (var mdProp in pcItemsModel.GetType().GetProperties())
                 {
                     try
                     {
 
-                        if (!PcItems.Keys.Contains(mdProp.Name))
+                        if (!pcItems.Keys.Contains(mdProp.Name))
                             continue;
 
                         // A type mismatch throws here and is caught per property, so one bad value
                         // leaves only that property unset.
-                        mdProp.SetValue(pcItemsModel, PcItems[mdProp.Name]);
+                        mdProp.SetValue(pcItemsModel, pcItems[mdProp.Name]);
                     }
                     catch (Exception) { }
                 }
@@ -96,7 +96,7 @@ namespace ZalviRo.Implementations
                     {
                         pcItemsModel.cpu_name = "No CPU info";
                         // Without a "reg_cpu_name" entry the model keeps "No CPU info".
-                        if(PcItems.TryGetValue("reg_cpu_name", out object regCpuName) && regCpuName != null && ("" != regCpuName.ToString()))
+                        if(pcItems.TryGetValue("reg_cpu_name", out object regCpuName) && regCpuName != null && ("" != regCpuName.ToString()))
                             pcItemsModel.cpu_name = regCpuName.ToString();
                     }
                 }

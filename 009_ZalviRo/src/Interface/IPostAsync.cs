@@ -17,7 +17,7 @@ namespace ZalviRo.Interface
         /// Pass true when retries are exhausted; cpu_name then falls back instead of blocking the
         /// post.
         /// </summary>
-        Task<PostModel> PostAsync(bool ismaxTrailPosted = false);
+        Task<PostModel> PostAsync(bool ismaxTrialPosted = false);
         Object GetPostDataObject();
         void LogStatusCodeErrorMessage(PostModel responseMdl);
         void LogStatusCodeOKMessage(PostModel responseMdl);
