@@ -689,7 +689,7 @@ namespace PCAgent
                 // counts as unhealthy.
                 foreach (ManagementBaseObject m in searcher.Get())
                 {
-                    isHealthy = !(Boolean)((ManagementObject)m).Properties["PredictFailure"].Value;  //True - drive is healthy else false
+                    isHealthy = !(Boolean)m.Properties["PredictFailure"].Value;  //True - drive is healthy else false
                 }
             }
             catch (Exception)
