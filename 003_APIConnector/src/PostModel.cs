@@ -74,7 +74,7 @@ namespace APIConnector
         {
             // Appends the current local time, not operation_time, with unpadded fields in
             // D:M:YYYY-H:M:S order, e.g. day 5 month 3 at 9:05:07 gives "5:3:YYYY-9:5:7".
-            return $"{system_name}{$"{DateTime.Now.Day}:{DateTime.Now.Month}:{DateTime.Now.Year}-{DateTime.Now.Hour}:{DateTime.Now.Minute}:{DateTime.Now.Second}"}";
+            return $"{system_name}{DateTime.Now.Day}:{DateTime.Now.Month}:{DateTime.Now.Year}-{DateTime.Now.Hour}:{DateTime.Now.Minute}:{DateTime.Now.Second}";
         }
     }
     /// <summary>
