@@ -77,6 +77,12 @@ namespace System.ServiceProcess
             }
             File.Delete(LockFile);
             string exe = File.ReadAllLines(ServiceFile)[0];
+            // mono-service runs only a full path (it changes to the executable's folder first); any
+            // other one fails at once, as a missing service binary does for Windows.
+            if (!Path.IsPathRooted(exe) || !File.Exists(exe))
+            {
+                throw new InvalidOperationException($"Cannot start service {ServiceName} on computer '.'.", new Win32Exception(2));
+            }
             string arguments = $"-l:\"{LockFile}\" -d:\"{Path.GetDirectoryName(exe)}\" \"{exe}\" " + string.Join(" ", args.Select(a => $"\"{a}\""));
             using (Process starter = Process.Start(new ProcessStartInfo("mono-service", arguments) { UseShellExecute = false }))
             {
