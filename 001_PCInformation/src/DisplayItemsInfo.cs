@@ -159,9 +159,9 @@ namespace PCInformation
             PostMessageUpdated postMessageUpdated = null;
             string[] timeParts = "23:59:59".Split(':');
             DateTime standByDateTime = new DateTime(System.DateTime.Now.Year, System.DateTime.Now.Month, System.DateTime.Now.Day, int.Parse(timeParts[0]), int.Parse(timeParts[1]), int.Parse(timeParts[2]));
-            using (PCAgentIDService r = new PCAgentIDService(Microsoft.Win32.Registry.CurrentUser, HttpClientUtility.GetCurrentUserRegPath()))
+            using (PCAgentIDService idService = new PCAgentIDService(Microsoft.Win32.Registry.CurrentUser, HttpClientUtility.GetCurrentUserRegPath()))
             {
-                postMessageUpdated = NuGetJsonConverter.DeserializeJsonstring<PostMessageUpdated>(r.GetValue(PCAgentIDType.displaylog_updated.ToString()).ToString());
+                postMessageUpdated = NuGetJsonConverter.DeserializeJsonstring<PostMessageUpdated>(idService.GetValue(PCAgentIDType.displaylog_updated.ToString()).ToString());
                 if (null == postMessageUpdated)
                 {
                     postMessageUpdated = new PostMessageUpdated();
